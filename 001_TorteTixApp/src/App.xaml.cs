@@ -1,0 +1,5 @@
+namespace TorteTix.App;
+
+public partial class App : System.Windows.Application
+{
+}

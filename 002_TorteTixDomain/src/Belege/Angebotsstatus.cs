@@ -1,0 +1,6 @@
+namespace TorteTix.Domain.Belege;
+
+/// <summary>
+/// Members take implicit values 0 upward in declaration order.
+/// </summary>
+public enum Angebotsstatus { Offen, Angenommen, Abgelehnt }

@@ -1,0 +1,17 @@
+using TorteTix.Domain.Belege;
+using TorteTix.Domain.Common;
+
+namespace TorteTix.Domain.Versand;
+
+/// <summary>
+/// Holds the default subject and text per document type.
+/// </summary>
+public class Textvorlage : Entity
+{
+    public Belegart Belegart { get; set; }
+
+    public string Betreff { get; set; } = string.Empty;
+
+    /// <summary>Darf Platzhalter wie {BelegNr}, {Kundenname}, {Bruttosumme}, {Faellig} enthalten.</summary>
+    public string Text { get; set; } = string.Empty;
+}

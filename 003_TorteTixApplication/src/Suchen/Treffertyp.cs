@@ -1,0 +1,13 @@
+using Microsoft.EntityFrameworkCore;
+
+using TorteTix.Application.Abstractions;
+using TorteTix.Domain.Belege;
+using TorteTix.Domain.Datum;
+using TorteTix.Domain.Stammdaten;
+
+namespace TorteTix.Application.Suchen;
+
+/// <summary>
+/// Kinds of quick-search hits: customers, articles, invoices and quotes.
+/// </summary>
+public enum Treffertyp { Kunde, Artikel, Rechnung, Angebot }
