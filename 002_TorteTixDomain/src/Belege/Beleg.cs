@@ -129,6 +129,7 @@ public partial class Beleg : Entity
     public bool IstFestgeschrieben => Status == Belegstatus.Festgeschrieben;
 
     public BelegZustand Zustand { get; set; } = new();
+    public bool IstStorniert => Zustand.StorniertDurchId is not null;
 
     public List<BelegPosition> Positionen { get; set; } = [];
 

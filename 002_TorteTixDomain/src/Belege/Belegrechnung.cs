@@ -63,7 +63,7 @@ public static class Belegrechnung
         // Reverse charge is suggested only for business customers in another EU country with a
         // non-blank VAT ID; an unknown country falls back to standard taxation.
         if (land is { IstEu: true, Code: not "DE" }
-            && kunde.Typ == KundenType.Geschaeft
+            && kunde.Typ == KundenTyp.Firma
             && !string.IsNullOrWhiteSpace(kunde.UstIdNr))
             return Steuerfall.ReverseCharge;
 

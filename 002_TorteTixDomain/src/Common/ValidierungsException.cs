@@ -15,6 +15,11 @@ public sealed partial class ValidierungsException : Exception
     {
     }
 
+    public ValidierungsException(IReadOnlyList<string> fehler) : base(string.Join(Environment.NewLine, fehler))
+    {
+        Fehler = fehler;
+    }
+
     /// <summary>
     /// Throws only when the list is not empty, so callers can pass the result of Validieren
     /// straight in.

@@ -18,7 +18,7 @@ public class Kunde : Entity
     public string Kundennummer { get; set; } = string.Empty;
 
     /// <summary>
-    /// Anzeigename treats every type other than Geschaeftskunde like a private person, and
+    /// Anzeigename treats every type other than Firma like a private person, and
     /// Validieren checks only the two named types.
     /// </summary>
     public KundenTyp Typ { get; set; }
@@ -63,7 +63,7 @@ public class Kunde : Entity
     /// <summary>
     /// Name für Listen, Vorschläge und Anreden: die Firma, sonst Vorname und Nachname.
     /// </summary>
-    public string Anzeigename => Typ != KundenTyp.Geschaeftskunde
+    public string Anzeigename => Typ != KundenTyp.Firma
         ? $"{Vorname} {Nachname}".Trim()
         : (Firmenname ?? string.Empty).Trim();
 
@@ -85,7 +85,7 @@ public class Kunde : Entity
     {
         var fehler = new List<string>();
 
-        if (Typ == KundenTyp.Geschaeftskunde && Pruefungen.IstLeer(Firmenname))
+        if (Typ == KundenTyp.Firma && Pruefungen.IstLeer(Firmenname))
         {
             fehler.Add("Bitte den Firmennamen angeben.");
         }

@@ -28,7 +28,7 @@ public sealed class AuswertungService(IAppDbContextFactory dbFactory, TimeProvid
         var jahresbeginn = new DateOnly(heute.Year, 1, 1);
 
         var belege = await db.Belege.AsNoTracking()
-            .Where(b => (b.Art == Belegart.Rechnung || b.Art == Belegart.Gutschrift) && b.Status == Belegstatus.Festgeschrieben && b.Datum >= jahresbeginn)
+            .Where(b => (b.Art == Belegart.Rechnung || b.Art == Belegart.Rechnungskorrektur) && b.Status == Belegstatus.Festgeschrieben && b.Datum >= jahresbeginn)
             .Select(b => new { b.Datum, b.SummeNetto })
             .ToListAsync(ct);
 
@@ -272,7 +272,7 @@ public sealed class AuswertungService(IAppDbContextFactory dbFactory, TimeProvid
         var abfrage = db.Belege.AsNoTracking();
         if (mitPositionen) abfrage = abfrage.Include(b => b.Positionen);
         var treffer = await abfrage
-            .Where(b => (b.Art == Belegart.Rechnung || b.Art == Belegart.Gutschrift) && b.Status == Belegstatus.Festgeschrieben && b.Datum >= von && b.Datum <= bis)
+            .Where(b => (b.Art == Belegart.Rechnung || b.Art == Belegart.Rechnungskorrektur) && b.Status == Belegstatus.Festgeschrieben && b.Datum >= von && b.Datum <= bis)
             .ToListAsync(ct);
         // The sort runs in memory with ordinal comparison, so the order of documents with the same
         // date does not depend on database collation. Both exports and the VAT evaluation rely on

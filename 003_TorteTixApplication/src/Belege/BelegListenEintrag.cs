@@ -32,11 +32,11 @@ public sealed record BelegListenEintrag(
         : StorniertDurch is not null
             ? "Storniert"
             : Art == Belegart.Angebot ? Angebotsstatus.GetValueOrDefault().Bezeichnung()
-            : Art == Belegart.Korrektur ? "Korrektur"
+            : Art == Belegart.Rechnungskorrektur ? "Korrektur"
             : Zahlung?.Status switch
             {
                 Zahlungsstatus.Bezahlt => "Bezahlt",
-                Zahlungsstatus.TeilweiseBezahlt => "Teilbezahlt",
+                Zahlungsstatus.Teilbezahlt => "Teilbezahlt",
                 Zahlungsstatus.Ueberfaellig => "Überfällig",
                 Zahlungsstatus.Offen => "Offen",
                 _ => "Festgeschrieben"

@@ -77,7 +77,7 @@ public sealed class BelegService(IAppDbContextFactory dbFactory, TimeProvider ze
     {
         // A correction must always come from a reversal, so it cannot be created directly as a
         // draft.
-        if (art == Belegart.RechnungKorrektur)
+        if (art == Belegart.Rechnungskorrektur)
             throw new ArgumentException("Rechnungskorrekturen entstehen nur durch Stornieren einer Rechnung.",
                 nameof(art));
 
@@ -95,8 +95,8 @@ public sealed class BelegService(IAppDbContextFactory dbFactory, TimeProvider ze
             Art = art,
             Datum = heute,
             Steuerfall = profil?.IstKleinunternehmer == true
-                ? Steuerfall.KleinunternehmerPara19
-                : Steuerfall.Standard,
+                ? Steuerfall.Kleinunternehmer
+                : Steuerfall.Regelbesteuerung,
             Kopftext = vortext,
             Fusstext = nachtext
         };
@@ -276,7 +276,7 @@ public sealed class BelegService(IAppDbContextFactory dbFactory, TimeProvider ze
         db.Belege.Add(rechnung);
         // The quote is marked in the same SaveChanges that stores the invoice, so both are saved
         // together or not at all.
-        angebot.Zustand.Angebotsstatus = Angebotsstatus.InRechnungGestellt;
+        angebot.Zustand.Angebotsstatus = Angebotsstatus.Angenommen;
         await db.SaveChangesAsync(ct);
         return rechnung.Id;
     }

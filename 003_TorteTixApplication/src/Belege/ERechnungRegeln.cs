@@ -12,7 +12,7 @@ public static class ERechnungRegeln
     /// Voraussetzung: Im Firmenprofil und beim Kunden ist jeweils eine E-Mail-Adresse hinterlegt.
     /// </summary>
     public static bool XRechnungMoeglich(Beleg beleg, Absender absender)
-        => beleg.Art != Belegart.Proformarechnung && FehlendeAngabe(beleg, absender) is null;
+        => beleg.Art != Belegart.Angebot && FehlendeAngabe(beleg, absender) is null;
 
     /// <summary>
     /// Warum keine XRechnung erzeugt wurde – oder null, wenn alles in Ordnung ist
@@ -20,9 +20,9 @@ public static class ERechnungRegeln
     /// </summary>
     public static string? XRechnungFehltGrund(Beleg beleg, Absender absender)
     {
-        // Pro forma invoices never get a separate XRechnung, so this is expected and no reason is
+        // Quotes never get a separate XRechnung, so this is expected and no reason is
         // reported.
-        if (beleg.Art == Belegart.Proformarechnung)
+        if (beleg.Art == Belegart.Angebot)
         {
             return null;
         }

@@ -1,7 +1,6 @@
 using TorteTix.Application.Abstractions;
 using TorteTix.Domain.Belege;
 using TorteTix.Domain.Stammdaten;
-using TorteTix.Domain.Vorgang;
 
 namespace TorteTix.Application.Common;
 

@@ -53,12 +53,12 @@ public sealed class NummernkreisService
             kreis.JaehrlichZuruecksetzen = e.JaehrlichZuruecksetzen;
             fehler.AddRange(kreis.Validieren());
 
-            if (kreis.Typ is NummernkreisTyp.Angebot or NummernkreisTyp.AuftragsBestaetigung or NummernkreisTyp.Rechnung)
+            if (kreis.Typ is NummernkreisTyp.Angebot or NummernkreisTyp.Rechnungskorrektur or NummernkreisTyp.Rechnung)
             {
                 // The preview uses today's date, so a yearly-reset pattern is checked against the
                 // number it would produce now.
                 var naechste = kreis.Vorschau(zeit.Heute());
-                // Only offers, order confirmations and invoices are numbered documents, so only
+                // Only quotes, invoices and invoice corrections are numbered documents, so only
                 // these types are checked against existing numbers.
                 if (await db.Belege.AnyAsync(b => b.Nummer == naechste, ct))
                     fehler.Add($"{kreis.Bezeichnung}: Die Nummer {naechste} ist bereits vergeben – bitte eine höhere nächste Nummer wählen.");

@@ -83,7 +83,7 @@ public sealed class ProtokollService
         // Only finalised documents carry a checksum, so drafts are excluded; positions are
         // included because the checksum covers them.
         var belege = await db.Belege.AsNoTracking().Include(b => b.Positionen)
-            .Where(b => b.Status == BelegStatus.Festgeschrieben).ToListAsync(ct);
+            .Where(b => b.Status == Belegstatus.Festgeschrieben).ToListAsync(ct);
         foreach (var beleg in belege)
         {
             if (!beleg.PruefsummeStimmt())

@@ -45,7 +45,7 @@ public sealed class KundenService(IAppDbContextFactory dbFactory, TimeProvider z
         // no stray space. Other types show the company name, or an empty string if it is null.
         IEnumerable<KundeListenEintrag> liste = kunden.Select(k => new KundeListenEintrag(
             k.Id, k.Kundennummer,
-            k.Typ == KundenTyp.Privat ? $"{k.Vorname} {k.Nachname}".Trim() : k.Firmenname ?? string.Empty,
+            k.Typ == KundenTyp.Privatperson ? $"{k.Vorname} {k.Nachname}".Trim() : k.Firmenname ?? string.Empty,
             k.Ort, k.Email));
 
         // Filtering and sorting happen in memory after the full load, so every row is read from
@@ -148,7 +148,7 @@ public sealed class KundenService(IAppDbContextFactory dbFactory, TimeProvider z
                     // taken, for example one typed in by hand, is skipped and the next one is
                     // drawn. The loop ends only when a number is found that no customer holds.
                     nummer = await NummernkreisService.ZiehenAsync(
-                        ctx, NummernkreisTyp.Kundennummer, zeit.Heute(), ct);
+                        ctx, NummernkreisTyp.Kunde, zeit.Heute(), ct);
                 }
                 while (await ctx.Kunden.AnyAsync(x => x.Kundennummer == nummer, ct));
                 // The number is set on the entity before saving, so the insert carries it. The

@@ -6,8 +6,6 @@ using TorteTix.Domain.Stammdaten;
 namespace TorteTix.Application.Suchen;
 
 /// <summary>Art eines Suchtreffers.</summary>
-public enum Treffertyp { Kunde, Artikel, Angebot, Rechnung }
-
 /// <summary>Verdichteter Suchtreffer aus der globalen Suche.</summary>
 public sealed record Suchtreffer(Treffertyp Typ, int Id, string Titel, string Untertitel)
 {

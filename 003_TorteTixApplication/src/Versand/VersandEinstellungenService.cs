@@ -51,7 +51,7 @@ public sealed class VersandEinstellungenService
         return new EmailEinstellungenDaten(
             SmtpServer: "",
             Port: 587,
-            Verschluesselung: SmtpVerschluesselung.Starttls,
+            Verschluesselung: SmtpVerschluesselung.StartTls,
             Benutzer: firma?.Email,
             AbsenderName: firma?.Firmenname ?? "",
             AbsenderEmail: firma?.Email ?? "",

@@ -158,7 +158,7 @@ public sealed class VersandService(IAppDbContextFactory dbFactory, IMailVersand 
         foreach (BelegDateiInfo info in dateien)
         {
             // Die XRechnung geht nur an E-Rechnungs-Endpunkte – bei der Papierrechnung entfällt sie.
-            if (info.Art == Dateiart.Xrechnung && string.IsNullOrWhiteSpace(beleg.EmpfaengerLeitwegId))
+            if (info.Art == Dateiart.XRechnung && string.IsNullOrWhiteSpace(beleg.EmpfaengerLeitwegId))
                 continue;
             BelegDatei datei = await dokumente.DateiLadenAsync(info.Id, ct);
             anhaenge.Add(new MailAnhang(datei.Dateiname, datei.MimeType, datei.Inhalt));

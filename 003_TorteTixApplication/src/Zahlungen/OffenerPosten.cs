@@ -28,7 +28,7 @@ namespace TorteTix.Application.Zahlungen
         public string StatusText => Stand.StatusText;
 
         /// <summary>Kurzform des Status für die Liste.</summary>
-        public string StatusKurz => Stand.Status == Zahlungsstatus.Überfällig ? "Überfällig" : Stand.StatusText;
+        public string StatusKurz => Stand.Status == Zahlungsstatus.Ueberfaellig ? "Überfällig" : Stand.StatusText;
 
         /// <summary>Anzeigetext.</summary>
         public string Beschreibung => $"{Nummer}, {Kunde}, offen {Offen:C}, {StatusText}";

@@ -31,7 +31,7 @@ public sealed class ZahlungService
         var heute = _zeit.Heute();
 
         var rechnungen = await db.Belege.AsNoTracking()
-            .Where(b => b.Art == Belegart.Rechnung && b.Status == BelegStatus.Festgeschrieben)
+            .Where(b => b.Art == Belegart.Rechnung && b.Status == Belegstatus.Festgeschrieben)
             .Select(b => new
             {
                 b.Id, b.Nummer, b.KundeId, Kunde = b.EmpfaengerName, b.Datum, b.Faellig, b.SummeBrutto,
@@ -41,9 +41,9 @@ public sealed class ZahlungService
         var bezahlt = await BezahltJeBelegAsync(db, ct);
 
         var posten = rechnungen
-            .Select(r => new OffenerPosten(r.Id, r.Nummer, r.KundeId, r.Kunde, r.Datum, r.Faellig, r.SummeBrutto,
-                bezahlt.TryGetValue(r.Id, out var b) ? b : 0m, r.StorniertDurchId, heute))
-            .Where(p => !nurOffene || p.Stand.Status is Zahlungsstatus.OffenGezahlt or Zahlungsstatus.Ueberfaellig or Zahlungsstatus.UeberBezahlt)
+            .Select(r => new OffenerPosten(r.Id, r.Nummer, r.KundeId, r.Kunde, r.Datum, r.Faellig,
+                Zahlungsstand.Berechnen(r.SummeBrutto, r.Faellig, bezahlt.TryGetValue(r.Id, out var b) ? b : 0m, r.StorniertDurchId is not null, heute)))
+            .Where(p => !nurOffene || p.Stand.Status is Zahlungsstatus.Offen or Zahlungsstatus.Teilbezahlt or Zahlungsstatus.Ueberfaellig)
             .Where(p => Suche.Passt(suchtext, p.Nummer, p.Kunde))
             .OrderByDescending(p => p.Stand.TageUeberfaellig)
             .ThenBy(p => p.Faellig ?? p.Datum);
