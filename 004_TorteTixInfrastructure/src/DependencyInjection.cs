@@ -1,6 +1,7 @@
 using TorteTix.Application.Abstractions;
 using TorteTix.Infrastructure.Ausgabe;
 using TorteTix.Infrastructure.Persistence;
+using TorteTix.Infrastructure.Sicherung;
 using TorteTix.Infrastructure.Versand;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;

@@ -1,4 +1,4 @@
 namespace TorteTix.Application.Abstractions;
 
 /// <summary>Die erzeugten Dateien eines Belegs.</summary>
-public sealed record ErzeugteDokumente(byte[] Pdf, byte[] XRechnung);
+public sealed record ErzeugteDokumente(byte[] Pdf, byte[]? XRechnung);

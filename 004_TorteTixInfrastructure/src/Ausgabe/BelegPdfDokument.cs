@@ -199,7 +199,7 @@ internal sealed class BelegPdfDokument : IDocument
 
                 // Without a number, a draft still gets an entry here, because the "Entwurf"
                 // fallback is never empty.
-                Angabe(beleg.Art == Belegart.Angebot ? "Angebotsnr." : beleg.Art == Belegart.Korrektur ? "Korrekturnr." : "Rechnungsnr.", beleg.Nummer ?? "Entwurf");
+                Angabe(beleg.Art == Belegart.Angebot ? "Angebotsnr." : beleg.Art == Belegart.Rechnungskorrektur ? "Korrekturnr." : "Rechnungsnr.", beleg.Nummer ?? "Entwurf");
                 Angabe("Datum", Datum(beleg.Datum));
                 Angabe("Kundennr.", beleg.Kundennummer);
                 if (beleg.LeistungVon is { } von)
@@ -236,7 +236,7 @@ internal sealed class BelegPdfDokument : IDocument
             {
                 c.Item().PaddingTop(2).Text(beleg.Betreff).SemiBold();
             }
-            if (beleg.Art == Belegart.Korrektur && beleg.VorgaengerNummer is not null)
+            if (beleg.Art == Belegart.Rechnungskorrektur && beleg.VorgaengerNummer is not null)
             {
                 c.Item().PaddingTop(2).Text($"Korrektur zu Rechnung {beleg.VorgaengerNummer}{(beleg.VorgaengerDatum is { } vd ? $" vom {Datum(vd)}" : "")}").FontColor(Grau);
             }
@@ -251,7 +251,7 @@ internal sealed class BelegPdfDokument : IDocument
         var mitRabatt = beleg.Positionen.Any(p => p.RabattProzent != 0);
         // Rate columns and per-rate tax lines appear only for domestic taxable documents. Every
         // other tax case shows a zero tax line and no rate column.
-        var mitSteuer = beleg.Steuerfall == Steuerfall.SteuerpflichtigInland;
+        var mitSteuer = beleg.Steuerfall == Steuerfall.Regelbesteuerung;
 
         container.Table(t =>
         {
@@ -339,7 +339,7 @@ internal sealed class BelegPdfDokument : IDocument
         container.AlignRight().Width(80, Unit.Millimetre).Column(c =>
         {
             Zeile("Summe netto", beleg.SummeNetto);
-            if (beleg.Steuerfall == Steuerfall.SteuerpflichtigInland)
+            if (beleg.Steuerfall == Steuerfall.Regelbesteuerung)
             {
                 foreach (var gruppe in summen.Gruppen)
                 {

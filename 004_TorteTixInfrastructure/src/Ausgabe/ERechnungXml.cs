@@ -10,7 +10,7 @@ namespace TorteTix.Infrastructure.Ausgabe;
 /// <para>Bewusste Festlegungen:</para>
 /// <list type="bullet">
 ///   <item><b>Syntax CII</b>; das Profil gibt der Aufrufer vor.</item>
-///   <item><b>Gutschrift</b> als <see cref="InvoiceType.CreditNote"/>, alle anderen Belege als
+///   <item><b>Rechnungskorrektur</b> (Storno) als <see cref="InvoiceType.CreditNote"/>, alle anderen Belege als
 ///         <see cref="InvoiceType.Invoice"/>.</item>
 ///   <item><b>E-Rechnungsadressen</b>: die <b>E-Mail</b> von Lieferant bzw. Empfänger.
 ///         Die Leitweg-ID steht als Käuferreferenz. Fehlt eine E-Mail, bleibt das Element weg.</item>
@@ -28,7 +28,7 @@ internal static class ERechnungXml
         string nummer = b.Nummer;
         // The document date is written at midnight; the time part carries no meaning.
         var e = InvoiceDescriptor.CreateInvoice(nummer, b.Datum.ToDateTime(TimeOnly.MinValue), CurrencyCodes.EUR, "");
-        e.Type = b.Art == Belegart.Gutschrift ? InvoiceType.CreditNote : InvoiceType.Invoice;
+        e.Type = b.Art == Belegart.Rechnungskorrektur ? InvoiceType.CreditNote : InvoiceType.Invoice;
         e.BusinessProcess = "urn:fdc:peppol.eu:2017:poacc:billing:01:1.0";
         // Leitweg-ID = Käuferreferenz (BT-10, „Buyer reference“). Fehlt sie, tritt die
         // Kundennummer an ihre Stelle – nie ein leeres Pflichtfeld.
@@ -77,8 +77,8 @@ internal static class ERechnungXml
             Country = Land(ea.Land),
         };
 
-        // Vorgänger-Beleg (BG-3) bei Gutschriften.
-        if (b.Art == Belegart.Gutschrift && b.VorgaengerNummer is { } vg)
+        // Vorgänger-Beleg (BG-3) bei Rechnungskorrekturen.
+        if (b.Art == Belegart.Rechnungskorrektur && b.VorgaengerNummer is { } vg)
             e.AddInvoiceReferencedDocument(vg, b.VorgaengerDatum?.ToDateTime(TimeOnly.MinValue));
 
         // ----- Zahlung & Fälligkeit -----
@@ -95,9 +95,9 @@ internal static class ERechnungXml
             e.SetPaymentMeans(PaymentMeansTypeCodes.InstrumentNotDefined, "");
         }
         // A due date takes precedence. Only without one does the document type choose the text, so
-        // a credit note with a due date also reads "payable by".
+        // a correction with a due date also reads "payable by".
         string fall = b.Faellig is { } fa ? $"Zahlbar bis {fa:dd.MM.yyyy} ohne Abzug."
-                    : b.Art == Belegart.Gutschrift ? "Der Betrag wird erstattet bzw. verrechnet."
+                    : b.Art == Belegart.Rechnungskorrektur ? "Der Betrag wird erstattet bzw. verrechnet."
                                                   : "Zahlbar sofort ohne Abzug.";
         // Zahlbedingungen ohne Skonto.
         e.AddTradePaymentTerms(fall, b.Faellig?.ToDateTime(TimeOnly.MinValue));
@@ -173,7 +173,7 @@ internal static class ERechnungXml
         {
             Steuerfall.Kleinunternehmer => (TaxCategoryCodes.E,  "Kleinunternehmer gemäß § 19 UStG"),
             Steuerfall.ReverseCharge    => (TaxCategoryCodes.AE, "Steuerschuldnerschaft des Leistungsempfängers (Reverse Charge)"),
-            Steuerfall.Eu               => (TaxCategoryCodes.K,  "Steuerfreie innergemeinschaftliche Lieferung"),
+            Steuerfall.InnergemeinschaftlicheLieferung => (TaxCategoryCodes.K,  "Steuerfreie innergemeinschaftliche Lieferung"),
             // Standardfall: kein Befreiungstext.
             _                           => (prozent == 0 ? TaxCategoryCodes.Z : TaxCategoryCodes.S, null),
         };
@@ -184,7 +184,7 @@ internal static class ERechnungXml
     private static TaxExemptionReasonCodes? Befreiungscode(Steuerfall fall) => fall switch
     {
         Steuerfall.ReverseCharge => TaxExemptionReasonCodes.Vatex_EU_AE,    // § 13b, Reverse Charge
-        Steuerfall.Eu            => TaxExemptionReasonCodes.Vatex_EU_IC,    // Steuerbefreiung für innergemeinschaftliche Lieferungen
+        Steuerfall.InnergemeinschaftlicheLieferung => TaxExemptionReasonCodes.Vatex_EU_IC,    // Steuerbefreiung für innergemeinschaftliche Lieferungen
         _                        => null,
     };
 

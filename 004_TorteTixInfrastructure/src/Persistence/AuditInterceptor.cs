@@ -108,22 +108,22 @@ internal sealed class AuditInterceptor : SaveChangesInterceptor
             // Modified is the only remaining state here, so it maps to a change.
             var aktion = art switch
             {
-                EntityState.Added => AuditAktion.Anlage,
-                EntityState.Deleted => AuditAktion.Löschung,
-                _ => AuditAktion.Änderung,
+                EntityState.Added => AuditAktion.Angelegt,
+                EntityState.Deleted => AuditAktion.Geloescht,
+                _ => AuditAktion.Geaendert,
             };
-            var aenderungen = aktion == AuditAktion.Änderung ? Aenderungen(eintrag) : null;
+            var aenderungen = aktion == AuditAktion.Geaendert ? Aenderungen(eintrag) : null;
             // A Modified entry whose values all equal the originals yields no text and is skipped,
             // so no empty change row is written.
-            if (aktion == AuditAktion.Änderung && string.IsNullOrEmpty(aenderungen))
+            if (aktion == AuditAktion.Geaendert && string.IsNullOrEmpty(aenderungen))
                 continue;
 
             liste.Add(new Vormerkung(
                 Eintrag: eintrag,
                 Aktion: aktion,
                 Objektart: objektart,
-                IdVorher: aktion == AuditAktion.Anlage ? null : Id(eintrag),
-                Bezeichnung: aktion == AuditAktion.Löschung ? Bezeichnung(eintrag.Entity) : null,
+                IdVorher: aktion == AuditAktion.Angelegt ? null : Id(eintrag),
+                Bezeichnung: aktion == AuditAktion.Geloescht ? Bezeichnung(eintrag.Entity) : null,
                 Aenderungen: aenderungen));
         }
 

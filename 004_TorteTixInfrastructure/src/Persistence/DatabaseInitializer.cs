@@ -1,4 +1,5 @@
 using TorteTix.Application.Abstractions;
+using TorteTix.Infrastructure.Sicherung;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 
@@ -71,8 +72,8 @@ public sealed class DatabaseInitializer
                 if (dateiVorhanden)
                     dateiVorhanden = (await db.Database.GetAppliedMigrationsAsync(cancellationToken)).Any();
                 if (dateiVorhanden)
-                    await _sicherung.SichernAsync(Sicherungsanlass.Datenhaltungsaktualisierung,
-                        cancellationToken: cancellationToken);
+                    await _sicherung.SichernAsync(Sicherungsanlass.VorUpdate,
+                        ct: cancellationToken);
             }
 
             // Runs even without pending migrations; then nothing is applied.

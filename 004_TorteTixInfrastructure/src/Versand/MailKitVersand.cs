@@ -57,7 +57,7 @@ internal sealed class MailKitVersand : IMailVersand
     private static MailKit.Security.SecureSocketOptions ZuOption(SvSec v) => v switch
     {
         SvSec.StartTls => MailKit.Security.SecureSocketOptions.StartTls,
-        SvSec.AltesSsl => MailKit.Security.SecureSocketOptions.SslOnConnect,
+        SvSec.SslTls => MailKit.Security.SecureSocketOptions.SslOnConnect,
         SvSec.Keine => MailKit.Security.SecureSocketOptions.None,
         _ => MailKit.Security.SecureSocketOptions.Auto,
     };
