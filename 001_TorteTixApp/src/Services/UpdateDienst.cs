@@ -46,7 +46,7 @@ public sealed partial class UpdateDienst : ObservableObject
     }
 
     /// <summary>Velopack-Aktualisierungsquelle.</summary>
-    private const string Quelle = "https://updates.example/releases";
+    private const string Quelle = AppInfo.UpdateQuelle;
 
     /// <summary>
     /// Statustext and the two Kann flags are derived from Zustand, so each change must notify them
@@ -164,7 +164,7 @@ public sealed partial class UpdateDienst : ObservableObject
                 _update.TargetFullRelease,
                 silent: true,
                 restart: NeustartGewuenscht,
-                restartArgs: null);
+                restartArgs: [Neustart.Argument]);
         }
         catch (Exception ausnahme)
         {

@@ -168,9 +168,9 @@ public partial class DashboardViewModel : ObservableObject
         Firmenprofil? profil = await firmenprofilService.LadenAsync();
         int anzahlKunden = await kundenService.AnzahlAsync();
         int anzahlArtikel = await artikelService.AnzahlAsync();
-        // Only invoices with status Erledigt are counted, so drafts neither fill the status line
+        // Only frozen invoices are counted, so drafts neither fill the status line
         // nor hide the first-steps tiles.
-        int anzahlRechnungen = (await belegService.SuchenAsync([Belegart.Rechnung])).Count(r => r.Status == Belegstatus.Erledigt);
+        int anzahlRechnungen = (await belegService.SuchenAsync([Belegart.Rechnung])).Count(r => r.Status == Belegstatus.Festgeschrieben);
 
         // A missing profile, returned as null, is the only condition for "not set up". The company
         // name is shown as stored.

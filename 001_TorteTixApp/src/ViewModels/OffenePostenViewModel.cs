@@ -219,7 +219,7 @@ public partial class OffenePostenViewModel : ObservableObject
         // Only unpaid statuses count toward the totals. When all receivables are listed, paid ones
         // appear but add nothing.
         var offene = liste.Where(p => p.Stand.Status
-            is Zahlungsstatus.Offen or Zahlungsstatus.TeilweisBezahlt or Zahlungsstatus.Ueberfaellig).ToList();
+            is Zahlungsstatus.Offen or Zahlungsstatus.Teilbezahlt or Zahlungsstatus.Ueberfaellig).ToList();
         SummeOffen = offene.Sum(p => p.Offen);
         // Overdue items are a subset of the open ones, so SummeUeberfaellig never exceeds
         // SummeOffen.

@@ -204,7 +204,7 @@ public abstract partial class StammdatenListeViewModel<TEintrag, TEntitaet>
             $"{Bezeichnung} löschen",
             $"Soll „{name}“ wirklich gelöscht werden? Das kann nicht rückgängig gemacht werden.",
             "Löschen",
-            istGefaehrlich: true);
+            gefaehrlich: true);
 
         if (!bestaetigt)
             return;
@@ -291,7 +291,7 @@ public abstract partial class StammdatenListeViewModel<TEintrag, TEntitaet>
             "Ungespeicherte Änderungen",
             "Die Änderungen wurden noch nicht gespeichert. Sollen sie verworfen werden?",
             "Verwerfen",
-            istGefaehrlich: true);
+            gefaehrlich: true);
     }
 
     private void AuswahlSetzen(TEintrag? eintrag)

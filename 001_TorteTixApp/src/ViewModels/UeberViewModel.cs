@@ -24,7 +24,7 @@ public partial class UeberViewModel : ObservableObject
     /// <summary>Der Dienst, der nach Updates sucht.</summary>
     public UpdateDienst Updates { get; }
 
-    public string UpdateServer => "updates.beispielsoft.example";
+    public string UpdateServer => AppInfo.UpdateServer;
 
     [RelayCommand]
     private Task NachUpdatesSuchenAsync() => Updates.SuchenAsync();
@@ -50,15 +50,15 @@ public partial class UeberViewModel : ObservableObject
 
     public string Copyright => AppInfo.Copyright;
 
-    public string HerausgeberName => "Beispiel Software";
+    public string HerausgeberName => AppInfo.Herausgeber.Name;
 
-    public string VertretenDurch => "Vertreten durch M. Mustermann";
+    public string VertretenDurch => "Vertreten durch " + AppInfo.Herausgeber.VertretenDurch;
 
-    public string Anschrift => "Musterstraße 1, 12345 Musterstadt";
+    public string Anschrift => $"{AppInfo.Herausgeber.Strasse}, {AppInfo.Herausgeber.Ort}";
 
-    public string EMail => "info@beispielsoft.example";
+    public string EMail => AppInfo.Herausgeber.EMail;
 
-    public string UstIdNr => "USt-IdNr.: DE000000000";
+    public string UstIdNr => "USt-IdNr.: " + AppInfo.Herausgeber.UstIdNr;
 
     /// <summary>Die Programmteile, die nicht aus eigener Feder stammen.</summary>
     public IReadOnlyList<Komponente> Komponenten { get; }

@@ -15,6 +15,7 @@ public sealed record Suchtreffer(Treffertyp Typ, int Id, string Titel, string Un
         Treffertyp.Kunde => "Kunde",
         Treffertyp.Artikel => "Artikel",
         Treffertyp.Angebot => "Angebot",
+        Treffertyp.Leerergebnis => "Suche",
         _ => "Rechnung"
     };
 

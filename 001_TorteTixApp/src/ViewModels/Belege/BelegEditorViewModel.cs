@@ -95,7 +95,7 @@ public partial class BelegEditorViewModel : ObservableObject
     public string StatusText => IstGesperrt
         ? Beleg.IstStorniert ? "Storniert"
           : Art == Belegart.Angebot ? Beleg.Zustand.Angebotsstatus.GetValueOrDefault().Bezeichnung()
-          : Art == Belegart.Storno ? "Korrektur"
+          : Art == Belegart.Rechnungskorrektur ? "Korrektur"
           : "Festgeschrieben"
         : "Entwurf";
 
@@ -110,7 +110,7 @@ public partial class BelegEditorViewModel : ObservableObject
                 hinweise.Add(Art switch
                 {
                     Belegart.Rechnung => $"Erstellt aus Angebot {vorgaenger}.",
-                    Belegart.Storno => $"Storniert Rechnung {vorgaenger} vom {Beleg.VorgaengerDatum:dd.MM.yyyy}.",
+                    Belegart.Rechnungskorrektur => $"Storniert Rechnung {vorgaenger} vom {Beleg.VorgaengerDatum:dd.MM.yyyy}.",
                     _ => $"Bezug: {vorgaenger}."
                 });
 
@@ -118,7 +118,7 @@ public partial class BelegEditorViewModel : ObservableObject
                 hinweise.Add($"Diese Rechnung wurde durch {Beleg.Zustand.StorniertDurchNummer} storniert.");
             else if (IstGesperrt && Art == Belegart.Angebot)
                 hinweise.Add($"Abgeschlossen am {Beleg.FestgeschriebenAm?.LocalDateTime:dd.MM.yyyy} – Inhalt nicht mehr änderbar.");
-            else if (IstGesperrt && Art == Belegart.Storno)
+            else if (IstGesperrt && Art == Belegart.Rechnungskorrektur)
                 hinweise.Add($"Festgeschrieben am {Beleg.FestgeschriebenAm?.LocalDateTime:dd.MM.yyyy} – nicht mehr änderbar (GoBD).");
             else if (IstGesperrt)
                 hinweise.Add($"Festgeschrieben am {Beleg.FestgeschriebenAm?.LocalDateTime:dd.MM.yyyy} – nicht mehr änderbar (GoBD). Korrekturen nur per Storno.");

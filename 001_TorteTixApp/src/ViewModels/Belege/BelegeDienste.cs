@@ -3,7 +3,6 @@ using TorteTix.Application.Stammdaten;
 using TorteTix.Application.Versand;
 using TorteTix.Application.Zahlungen;
 using TorteTix.App.Services;
-using TorteTix.Application.Kasse;
 
 namespace TorteTix.App.ViewModels.Belege;
 

@@ -564,7 +564,7 @@ public abstract partial class BelegeViewModel : ObservableObject
                 Zahlungsinfo = standRe.Status switch
                 {
                     Zahlungsstatus.Offen => $"Noch nicht bezahlt – offen {standRe.Offen:C}",
-                    Zahlungsstatus.Ueberzahlt or Zahlungsstatus.Beglichen => $"{standRe.StatusText} – {standRe.Bezahlt:C} eingegangen",
+                    Zahlungsstatus.Bezahlt => $"{standRe.StatusText} – {standRe.Bezahlt:C} eingegangen",
                     _ => $"{standRe.StatusText} – offen {standRe.Offen:C}",
                 };
         }

@@ -19,10 +19,10 @@ public sealed class RechnungenViewModel : BelegeViewModel
     ];
 
     /// <summary>
-    /// Both invoices and credit notes belong on this page, so corrections appear in the same list
+    /// Both invoices and their corrections belong on this page, so corrections appear in the same list
     /// as the invoices they refer to.
     /// </summary>
-    protected override IReadOnlyCollection<Belegart> Arten { get; } = [Belegart.Rechnung, Belegart.Gutschrift];
+    protected override IReadOnlyCollection<Belegart> Arten { get; } = [Belegart.Rechnung, Belegart.Rechnungskorrektur];
 
     /// <inheritdoc />
     public RechnungenViewModel(BelegeDienste dienste) : base(dienste)
