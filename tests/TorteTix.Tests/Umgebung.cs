@@ -1,5 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
 using TorteTix.Application;
+using TorteTix.Application.Abstractions;
+using TorteTix.Stubs.GeheimnisSchutz;
 using TorteTix.Infrastructure;
 using TorteTix.Infrastructure.Persistence;
 
@@ -19,11 +21,17 @@ public sealed class Umgebung : IAsyncDisposable
 
     public T Dienst<T>() where T : notnull => Dienste.GetRequiredService<T>();
 
-    private ServiceProvider Verbinden() => new ServiceCollection()
-        .AddLogging()
-        .AddApplication()
-        .AddInfrastructure(new AppPaths(Ordner))
-        .BuildServiceProvider();
+    private ServiceProvider Verbinden()
+    {
+        var dienste = new ServiceCollection()
+            .AddLogging()
+            .AddApplication()
+            .AddInfrastructure(new AppPaths(Ordner));
+        // Windows-DPAPI gibt es nur unter Windows; sonst steht der Ersatz aus stubs/ bereit.
+        if (!OperatingSystem.IsWindows())
+            dienste.AddSingleton<IGeheimnisSchutz, AesGeheimnisSchutz>();
+        return dienste.BuildServiceProvider();
+    }
 
     /// <summary>Startet das Programm: Datenbank anlegen bzw. migrieren.</summary>
     public static async Task<Umgebung> StartenAsync(string? ordner = null)
