@@ -32,7 +32,7 @@ internal static class Ablauf
 
     /// <summary>Legt einen Entwurf mit Positionen an, speichert ihn und schreibt ihn auf Wunsch fest.</summary>
     public static async Task<int> BelegAnlegenAsync(this Umgebung u, Belegart art, int kundeId, bool festschreiben = true,
-        params (decimal Menge, decimal Preis, Steuersatz Satz)[] positionen)
+        Action<Beleg>? anpassen = null, params (decimal Menge, decimal Preis, Steuersatz Satz)[] positionen)
     {
         var belege = u.Dienst<BelegService>();
         await using var bearbeitung = await belege.NeuAsync(art);
@@ -41,6 +41,7 @@ internal static class Ablauf
         if (positionen.Length == 0) positionen = [(1, 250m, Steuersatz.Regelsatz), (3, 19.99m, Steuersatz.Ermaessigt)];
         foreach (var (menge, preis, satz) in positionen)
             b.Positionen.Add(new BelegPosition { Bezeichnung = "Torte " + preis, Menge = menge, Einzelpreis = preis, Steuersatz = satz });
+        anpassen?.Invoke(b);
         if (festschreiben)
             await belege.FestschreibenAsync(bearbeitung);
         else

@@ -13,9 +13,13 @@ public sealed class Umgebung : IAsyncDisposable
     public string Ordner { get; }
     public ServiceProvider Dienste { get; private set; }
 
-    public Umgebung(string? ordner = null)
+    private readonly TimeProvider? _uhr;
+
+    /// <param name="uhr">Eine feste Uhr statt der Systemzeit; <c>AddApplication</c> lässt eine vorher registrierte stehen.</param>
+    public Umgebung(string? ordner = null, TimeProvider? uhr = null)
     {
         Ordner = ordner ?? Directory.CreateTempSubdirectory("tortetix-test-").FullName;
+        _uhr = uhr;
         Dienste = Verbinden();
     }
 
@@ -23,7 +27,10 @@ public sealed class Umgebung : IAsyncDisposable
 
     private ServiceProvider Verbinden()
     {
-        var dienste = new ServiceCollection()
+        var dienste = new ServiceCollection();
+        if (_uhr is not null)
+            dienste.AddSingleton(_uhr);
+        dienste
             .AddLogging()
             .AddApplication()
             .AddInfrastructure(new AppPaths(Ordner));
@@ -34,9 +41,9 @@ public sealed class Umgebung : IAsyncDisposable
     }
 
     /// <summary>Startet das Programm: Datenbank anlegen bzw. migrieren.</summary>
-    public static async Task<Umgebung> StartenAsync(string? ordner = null)
+    public static async Task<Umgebung> StartenAsync(string? ordner = null, TimeProvider? uhr = null)
     {
-        var umgebung = new Umgebung(ordner);
+        var umgebung = new Umgebung(ordner, uhr);
         await umgebung.Dienst<DatabaseInitializer>().InitializeAsync();
         return umgebung;
     }
@@ -47,4 +54,11 @@ public sealed class Umgebung : IAsyncDisposable
         Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
         Directory.Delete(Ordner, recursive: true);
     }
+}
+
+/// <summary>Eine stehende Uhr in UTC.</summary>
+internal sealed class FesteUhr(DateTimeOffset jetzt) : TimeProvider
+{
+    public override DateTimeOffset GetUtcNow() => jetzt;
+    public override TimeZoneInfo LocalTimeZone => TimeZoneInfo.Utc;
 }
