@@ -11,14 +11,14 @@ namespace TorteTix.Tests;
 public sealed class Umgebung : IAsyncDisposable
 {
     public string Ordner { get; }
-    public ServiceProvider Dienste { get; private set; }
+    public ServiceProvider Dienste { get; }
 
     private readonly TimeProvider? _uhr;
 
     /// <param name="uhr">Eine feste Uhr statt der Systemzeit; <c>AddApplication</c> lässt eine vorher registrierte stehen.</param>
-    public Umgebung(string? ordner = null, TimeProvider? uhr = null)
+    public Umgebung(TimeProvider? uhr = null)
     {
-        Ordner = ordner ?? Directory.CreateTempSubdirectory("tortetix-test-").FullName;
+        Ordner = Directory.CreateTempSubdirectory("tortetix-test-").FullName;
         _uhr = uhr;
         Dienste = Verbinden();
     }
@@ -41,9 +41,9 @@ public sealed class Umgebung : IAsyncDisposable
     }
 
     /// <summary>Startet das Programm: Datenbank anlegen bzw. migrieren.</summary>
-    public static async Task<Umgebung> StartenAsync(string? ordner = null, TimeProvider? uhr = null)
+    public static async Task<Umgebung> StartenAsync(TimeProvider? uhr = null)
     {
-        var umgebung = new Umgebung(ordner, uhr);
+        var umgebung = new Umgebung(uhr);
         await umgebung.Dienst<DatabaseInitializer>().InitializeAsync();
         return umgebung;
     }
