@@ -27,6 +27,8 @@ public class DokumentErzeugerTests : IAsyncLifetime
         var dokumente = Erzeuger.Erzeugen(beleg, Absender, Gestaltung, alsEntwurf: false);
         Assert.StartsWith("%PDF", Text(dokumente.Pdf));
         Assert.Contains("factur-x.xml", Text(dokumente.Pdf));
+        Assert.Contains("<fx:DocumentFileName>factur-x.xml</fx:DocumentFileName>", Text(dokumente.Pdf));
+        Assert.Contains("<fx:ConformanceLevel>EN 16931</fx:ConformanceLevel>", Text(dokumente.Pdf));
         var xml = XDocument.Parse(Encoding.UTF8.GetString(dokumente.XRechnung!));
         Assert.Equal("RE-2026-0001", xml.Descendants(Rsm + "ExchangedDocument").Single().Element(Ram + "ID")!.Value);
         Assert.Contains("xrechnung_3.0", xml.Descendants(Ram + "GuidelineSpecifiedDocumentContextParameter").Single().Value);
