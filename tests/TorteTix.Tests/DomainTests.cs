@@ -154,6 +154,9 @@ public class DomainTests
         Assert.Equal("RE-2025-0057", kreis.Ziehen(new DateOnly(2025, 12, 31)));
         Assert.Equal("RE-2026-0001", kreis.Ziehen(new DateOnly(2026, 1, 2)));
         Assert.Equal("RE-2026-0002", kreis.Vorschau(new DateOnly(2026, 1, 3)));
+        // Eine rückdatierte Rechnung im Vorjahr darf das Jahr nicht zurückstellen.
+        Assert.Equal("RE-2025-0002", kreis.Ziehen(new DateOnly(2025, 12, 30)));
+        Assert.Equal("RE-2026-0003", kreis.Ziehen(new DateOnly(2026, 1, 3)));
         Assert.NotEmpty(Nummernkreis.Validieren("Rechnungen", "RE-{####}", 1, jaehrlich: true));
         Assert.NotEmpty(Nummernkreis.Validieren("Rechnungen", "RE-{JJJJ}", 1, jaehrlich: false));
     }

@@ -52,7 +52,9 @@ public partial class Nummernkreis : Entity
         // The number is worked out before LetztesJahr is overwritten; reversing these steps would
         // lose the year change and skip the reset.
         var nummer = NummerFuer(datum);
-        LetztesJahr = datum.Year;
+        // LetztesJahr only moves forward, so a backdated draw cannot make the next draw in the
+        // current year start at 1 again.
+        LetztesJahr = Math.Max(LetztesJahr ?? datum.Year, datum.Year);
         // Example: reset yearly, LetztesJahr 2024, NaechsteNummer 57, Ziehen on 2025-01-03 gives 1
         // and leaves NaechsteNummer 2, LetztesJahr 2025.
         NaechsteNummer = nummer + 1;
