@@ -37,13 +37,14 @@ public sealed class KundengruppenService(IAppDbContextFactory dbFactory)
 
         await using var db = await dbFactory.CreateAsync(ct);
         var vorhanden = await db.Kundengruppen.ToListAsync(ct);
+        await using var transaktion = await db.Database.BeginTransactionAsync(ct);
 
         // A group missing from the submitted list is deleted. A submitted Id of 0 never matches a
         // stored group, so new rows do not protect anything.
         foreach (var altGruppe in vorhanden.Where(v => gruppen.All(g => g.Id != v.Id)))
         {
-            // The customer links are cleared in the database straight away, before SaveChanges.
-            // Customers keep existing and simply lose their group.
+            // The customer links are cleared in the database straight away, before SaveChanges, but
+            // only commit with it. Customers keep existing and simply lose their group.
             await db.Kunden.Where(k => k.KundengruppeId == altGruppe.Id)
                 .ExecuteUpdateAsync(s => s.SetProperty(k => k.KundengruppeId, (int?)null), ct);
             db.Kundengruppen.Remove(altGruppe);
@@ -64,5 +65,6 @@ public sealed class KundengruppenService(IAppDbContextFactory dbFactory)
         }
 
         await db.SaveChangesAsync(ct);
+        await transaktion.CommitAsync(ct);
     }
 }

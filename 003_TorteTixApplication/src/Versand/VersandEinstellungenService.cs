@@ -146,6 +146,7 @@ public sealed class VersandEinstellungenService
             {
                 vorlage = new Textvorlage { Belegart = daten.Belegart };
                 db.Textvorlagen.Add(vorlage);
+                gespeichert.Add(vorlage);
             }
             vorlage.Betreff = daten.Betreff;
             vorlage.Text = daten.Text;
