@@ -115,9 +115,18 @@ public partial class AuswertungenViewModel : ObservableObject
         Zeitraum = aktuellerMonat is { } monat ? liste[monat - 1] : liste[^1];
     }
 
+    private int _umsatzLauf;
+    private int _steuerLauf;
+
     private async Task AllesLadenAsync()
     {
-        Kundenumsaetze = await _auswertung.UmsatzJeKundeAsync(Jahr);
+        // Each load takes a new run number; a result that arrives after a newer load started is
+        // dropped, so a slow earlier year cannot overwrite the year now chosen.
+        var lauf = ++_umsatzLauf;
+        var umsaetze = await _auswertung.UmsatzJeKundeAsync(Jahr);
+        if (lauf != _umsatzLauf)
+            return;
+        Kundenumsaetze = umsaetze;
         SummeNetto = Kundenumsaetze.Sum(k => k.Netto);
         await UmsatzsteuerLadenAsync();
     }
@@ -126,24 +135,29 @@ public partial class AuswertungenViewModel : ObservableObject
     {
         if (Zeitraum is null)
             return;
-        UstZeilen = await _auswertung.UmsatzsteuerAsync(Zeitraum.Von, Zeitraum.Bis, IstVersteuerung);
+        var lauf = ++_steuerLauf;
+        var zeilen = await _auswertung.UmsatzsteuerAsync(Zeitraum.Von, Zeitraum.Bis, IstVersteuerung);
+        if (lauf != _steuerLauf)
+            return;
+        UstZeilen = zeilen;
         SummeUmsatzsteuer = UstZeilen.Sum(u => u.Steuer);
     }
 
-    partial void OnJahrChanged(int value)
+    async partial void OnJahrChanged(int value)
     {
         if (_laedt)
             return;
         ZeitraeumeBilden(null);
-        // Fire and forget, so a quick second change can start a load that overlaps the first.
-        _ = AllesLadenAsync();
+        // The setter does not wait, so a quick second change can start a load that overlaps the
+        // first; the run numbers keep the newer result, and an error reaches the global handler.
+        await AllesLadenAsync();
     }
 
-    partial void OnZeitraumChanged(Zeitraum? value)
+    async partial void OnZeitraumChanged(Zeitraum? value)
     {
         if (!_laedt)
-            _ = UmsatzsteuerLadenAsync();
+            await UmsatzsteuerLadenAsync();
     }
 
-    partial void OnIstVersteuerungChanged(bool value) => _ = UmsatzsteuerLadenAsync();
+    async partial void OnIstVersteuerungChanged(bool value) => await UmsatzsteuerLadenAsync();
 }

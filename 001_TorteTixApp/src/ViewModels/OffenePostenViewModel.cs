@@ -121,7 +121,13 @@ public partial class OffenePostenViewModel : ObservableObject
             Zahlungen = Array.Empty<ZahlungEintrag>();
             return;
         }
-        Zahlungen = await _zahlungen.ZahlungenAsync(posten.BelegId);
+        var zahlungen = await _zahlungen.ZahlungenAsync(posten.BelegId);
+        // Another invoice was selected while loading; its own load fills the fields.
+        if (posten != Auswahl)
+        {
+            return;
+        }
+        Zahlungen = zahlungen;
         // Every new selection resets the entry fields to today, the remainder, bank transfer and
         // no note.
         ZahlDatum = _zeit.GetLocalNow().Date;

@@ -129,14 +129,15 @@ public partial class BelegEditorViewModel : ObservableObject
 
     public string SteuerHinweis => Steuerfall.Hinweistext();
 
-    partial void OnKundeIdChanged(int? value)
+    async partial void OnKundeIdChanged(int? value)
     {
         // Skipped while the constructor is loading, so a stored document keeps its own address,
         // tax case and due date instead of the customer's current defaults. Clearing the customer
         // (null) changes nothing.
         if (_laedt || value is not { } id) return;
-        // Fire-and-forget, so the setter returns at once and the customer's data arrives later.
-        _ = KundeUebernehmenAsync(id);
+        // The setter returns at once and the customer's data arrives later; an error reaches the
+        // global handler instead of being lost.
+        await KundeUebernehmenAsync(id);
     }
 
     /// <summary>
