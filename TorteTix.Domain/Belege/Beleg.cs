@@ -296,9 +296,9 @@ public partial class Beleg : Entity
             {
                 if (string.IsNullOrWhiteSpace(EmpfaengerEmail))
                     fehler.Add("Für eine XRechnung (Kunde mit Leitweg-ID) wird die E-Mail-Adresse des Kunden benötigt.");
-                if (absender is { } a2)
+                if (absender is not null)
                 {
-                    if (string.IsNullOrWhiteSpace(a2.Telefon) || string.IsNullOrWhiteSpace(a2.Email))
+                    if (string.IsNullOrWhiteSpace(absender.Telefon) || string.IsNullOrWhiteSpace(absender.Email))
                         fehler.Add("Für eine XRechnung sind Telefon und E-Mail im Firmenprofil Pflicht.");
                 }
             }
@@ -329,7 +329,7 @@ public partial class Beleg : Entity
         // The check passes only for a country that Laender.Finden knows, that is in the EU and
         // that is not DE; an unknown or empty country code fails it.
         if (Steuerfall == Steuerfall.InnergemeinschaftlicheLieferung
-            && Laender.Finden(Empfaengeradresse.Land) is not { IstEu: true, Code: not "DE" })
+            && Laender.Finden(Empfaengeradresse.Land) is not { IstEu: true, Code: not Laender.Deutschland })
         {
             fehler.Add("Eine innergemeinschaftliche Lieferung ist nur an Kunden in einem anderen EU-Land möglich.");
         }
@@ -357,10 +357,9 @@ public partial class Beleg : Entity
 
         if (Art == Belegart.Angebot)
         {
-            var zustand = Zustand;
             // Only an empty offer status is set to open; a status that was already set is kept.
             // Zustand is not part of the checksum, so this step may come before or after the hash.
-            zustand.Angebotsstatus ??= Angebotsstatus.Offen;
+            Zustand.Angebotsstatus ??= Angebotsstatus.Offen;
         }
 
         // The checksum must be computed last, after Nummer, AbsenderDaten, FestgeschriebenAm and

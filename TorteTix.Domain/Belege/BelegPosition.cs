@@ -26,7 +26,7 @@ public class BelegPosition : Entity
     public decimal Menge { get; set; } = 1;
 
     /// <summary>Einheit des Mengenschlüssels, Standardwert „H87“ = Stück.</summary>
-    public string EinheitCode { get; set; } = "H87";
+    public string EinheitCode { get; set; } = Einheiten.Stueck;
 
     /// <summary>
     /// Preis je Einheit ohne USt.

@@ -62,7 +62,7 @@ public static class Belegrechnung
         Land? land = Laender.Finden(kunde.Rechnungsadresse.Land);
         // Reverse charge is suggested only for business customers in another EU country with a
         // non-blank VAT ID; an unknown country falls back to standard taxation.
-        if (land is { IstEu: true, Code: not "DE" }
+        if (land is { IstEu: true, Code: not Laender.Deutschland }
             && kunde.Typ == KundenTyp.Firma
             && !string.IsNullOrWhiteSpace(kunde.UstIdNr))
             return Steuerfall.ReverseCharge;

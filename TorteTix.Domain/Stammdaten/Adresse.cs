@@ -14,7 +14,7 @@ public class Adresse
     public string? Zusatz { get; set; }
 
     /// <summary>ISO-3166-1-alpha-2, z.B. "DE". Gespeichert wird der Code, nicht der Ländername.</summary>
-    public string Land { get; set; } = "DE";
+    public string Land { get; set; } = Laender.Deutschland;
 
     /// <summary>
     /// The label prefixes every message so that several address blocks can be told apart. Only a
@@ -24,7 +24,7 @@ public class Adresse
     {
         if (Pruefungen.IstLeer(Strasse)) yield return bezeichnung + ": Straße fehlt.";
         if (Pruefungen.IstLeer(Plz)) yield return bezeichnung + ": PLZ fehlt.";
-        else if (Land == "DE" && !Pruefungen.IstGueltigeDeutschePlz(Plz)) yield return bezeichnung + ": Eine deutsche PLZ hat 5 Ziffern.";
+        else if (Land == Laender.Deutschland && !Pruefungen.IstGueltigeDeutschePlz(Plz)) yield return bezeichnung + ": Eine deutsche PLZ hat 5 Ziffern.";
         if (Pruefungen.IstLeer(Ort)) yield return bezeichnung + ": Ort fehlt.";
         // Also fails for a blank country, since the code must be found in the country list.
         if (Laender.Finden(Land) is null) yield return bezeichnung + ": Bitte ein Land auswählen.";

@@ -21,7 +21,7 @@ public class Artikel : Entity
     public Steuersatz Steuersatz { get; set; }
 
     /// <summary>Abgeleitet, <i>nicht</i> gespeichert.</summary>
-    public decimal Bruttopreis => decimal.Round(Nettopreis * (1m + this.Steuersatz.Prozent() / 100m), 2,
+    public decimal Bruttopreis => decimal.Round(Nettopreis * (1m + Steuersatz.Prozent() / 100m), 2,
         MidpointRounding.AwayFromZero);
 
     public IReadOnlyList<string> Validieren()

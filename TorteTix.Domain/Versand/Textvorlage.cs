@@ -12,6 +12,6 @@ public class Textvorlage : Entity
 
     public string Betreff { get; set; } = string.Empty;
 
-    /// <summary>Darf Platzhalter wie {BelegNr}, {Kundenname}, {Bruttosumme}, {Faellig} enthalten.</summary>
+    /// <summary>Darf Platzhalter wie {Nummer}, {Kunde}, {Betrag}, {Faellig} enthalten (siehe <see cref="Platzhalter"/>).</summary>
     public string Text { get; set; } = string.Empty;
 }
