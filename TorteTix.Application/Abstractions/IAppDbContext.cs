@@ -17,7 +17,7 @@ namespace TorteTix.Application.Abstractions;
 /// </summary>
 /// <remarks>
 ///     <para>
-///         Der konkrete <c>AppDbContext</c> in Infrastructure.Persistence
+///         Der konkrete <c>TorteTixDbContext</c> in Infrastructure.Persistence
 ///         implementiert dieses Interface.
 ///     </para>
 ///     <para>Alle DbSets sind read/write.</para>

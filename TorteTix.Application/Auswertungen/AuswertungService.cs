@@ -16,9 +16,9 @@ using Microsoft.EntityFrameworkCore;
 namespace TorteTix.Application.Auswertungen;
 
 /// <summary>Dashboard-Kennzahlen und steuerliche Auswertungen.</summary>
-public sealed class AuswertungService(IAppDbContextFactory dbFactory, TimeProvider zeit, Zahlungen.ZahlungService zahlungen)
+public sealed class AuswertungService(IAppDbContextFactory dbFactory, TimeProvider zeit, ZahlungService zahlungen)
 {
-    private static readonly System.Globalization.CultureInfo De = System.Globalization.CultureInfo.GetCultureInfo("de-DE");
+    private static readonly CultureInfo De = CultureInfo.GetCultureInfo("de-DE");
 
     /// <summary>Die Zahlen für die Startseite: Jahresumsatz je Monat, offene Forderungen und die überfälligen Posten.</summary>
     public async Task<DashboardKennzahlen> DashboardAsync(CancellationToken ct = default)
@@ -43,7 +43,7 @@ public sealed class AuswertungService(IAppDbContextFactory dbFactory, TimeProvid
         // the first five overdue items.
         var offene = await zahlungen.OffenePostenAsync(true, null, ct);
         var ueberfaellig = offene
-            .Where(o => o.Stand.Status == Domain.Zahlungen.Zahlungsstatus.Ueberfaellig).ToList();
+            .Where(o => o.Stand.Status == Zahlungsstatus.Ueberfaellig).ToList();
 
         // Revenue of the current month only. gesamtJahr below sums all twelve months.
         var gesamtNetto = monate[heute.Month - 1].Netto;
@@ -114,7 +114,7 @@ public sealed class AuswertungService(IAppDbContextFactory dbFactory, TimeProvid
         var belege = await RechnungenAsync(db, von, bis, mitPositionen: true, ct);
         // Payments are summed over all time, not only the period, so the paid and open figures
         // reflect today's state.
-        var bezahlt = await Zahlungen.ZahlungService.BezahltJeBelegAsync(db, ct);
+        var bezahlt = await ZahlungService.BezahltJeBelegAsync(db, ct);
         var stand = zeit.Heute();
 
         var csv = new StringBuilder();
@@ -223,10 +223,10 @@ public sealed class AuswertungService(IAppDbContextFactory dbFactory, TimeProvid
         }
 
         // DATEV-Übergabedateien sind ANSI-kodiert (Windows-1252), nicht UTF-8.
-        System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+        Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
         // GetEncoding(1252) needs the code-pages provider registered above. Registering it again
         // on later calls has no effect.
-        var bytes = System.Text.Encoding.GetEncoding(1252).GetBytes(csv.ToString());
+        var bytes = Encoding.GetEncoding(1252).GetBytes(csv.ToString());
         return new ExportDatei($"EXTF_Buchungsstapel_{von:yyyyMMdd}-{bis:yyyyMMdd}.csv", bytes);
     }
 
@@ -267,7 +267,7 @@ public sealed class AuswertungService(IAppDbContextFactory dbFactory, TimeProvid
     }
 
     // Festgeschriebene Rechnungen und Gutschriften des Zeitraums, nach Datum und Nummer sortiert.
-    private static async Task<List<Beleg>> RechnungenAsync(Abstractions.IAppDbContext db, DateOnly von, DateOnly bis, bool mitPositionen, CancellationToken ct)
+    private static async Task<List<Beleg>> RechnungenAsync(IAppDbContext db, DateOnly von, DateOnly bis, bool mitPositionen, CancellationToken ct)
     {
         var abfrage = db.Belege.AsNoTracking();
         if (mitPositionen) abfrage = abfrage.Include(b => b.Positionen);

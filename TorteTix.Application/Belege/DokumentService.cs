@@ -87,12 +87,12 @@ public sealed class DokumentService
         return await db.BelegDateien.AsNoTracking()
             .Where(d => d.BelegId == belegId)
             .OrderBy(d => d.Art)
-            .Select(d => new BelegDateiInfo(d.Id, d.Art, d.Dateiname!, d.Inhalt!.Length, d.ErstelltAm))
+            .Select(d => new BelegDateiInfo(d.Id, d.Art, d.Dateiname, d.Inhalt.Length, d.ErstelltAm))
             .ToListAsync(ct);
     }
 
     /// <summary>Lädt eine gespeicherte Datei; prüft dabei ihre Prüfsumme gegen Verfälschung.</summary>
-    public async Task<TorteTix.Domain.Belege.BelegDatei> DateiLadenAsync(int dateiId, CancellationToken ct = default)
+    public async Task<BelegDatei> DateiLadenAsync(int dateiId, CancellationToken ct = default)
     {
         await using var db = await _dbFactory.CreateAsync(ct);
         var datei = await db.BelegDateien.AsNoTracking().SingleAsync(d => d.Id == dateiId, ct);

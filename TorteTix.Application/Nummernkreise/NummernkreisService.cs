@@ -14,7 +14,7 @@ public sealed record NummernkreisEinstellung(
     int NaechsteNummer,
     bool JaehrlichZuruecksetzen);
 
-/// <summary>Verwaltung der Nummernkreise ( RCS-006, RCS-017 ).</summary>
+/// <summary>Verwaltung der Nummernkreise.</summary>
 public sealed class NummernkreisService
 {
     private readonly IAppDbContextFactory dbFactory;
@@ -34,8 +34,8 @@ public sealed class NummernkreisService
     }
 
     /// <summary>
-    /// Änderungen speichern. Fehler in den Einstellungen werden gesammelt gemeldet (RCS-010),
-    /// und die erste Nummer muss noch frei sein (RCS-006).
+    /// Änderungen speichern. Fehler in den Einstellungen werden gesammelt gemeldet,
+    /// und die erste Nummer muss noch frei sein.
     /// </summary>
     public async Task SpeichernAsync(IEnumerable<NummernkreisEinstellung> einstellungen, CancellationToken ct = default)
     {

@@ -38,7 +38,7 @@ public sealed record Integritaetsbericht(
         : $"{Fehler.Count} Auffälligkeit(en) bei {GepruefteBelege} Belegen und {GepruefteDateien} Dateien gefunden.";
 }
 
-/// <summary>Protokoll und Unveränderlichkeitsprüfung ( RCS-003, RCS-009 ).</summary>
+/// <summary>Protokoll und Unveränderlichkeitsprüfung.</summary>
 public sealed class ProtokollService
 {
     private readonly IAppDbContextFactory dbFactory;

@@ -5,7 +5,6 @@ using TorteTix.Domain.Stammdaten;
 
 namespace TorteTix.Application.Suchen;
 
-/// <summary>Art eines Suchtreffers.</summary>
 /// <summary>Verdichteter Suchtreffer aus der globalen Suche.</summary>
 public sealed record Suchtreffer(Treffertyp Typ, int Id, string Titel, string Untertitel)
 {
@@ -35,7 +34,7 @@ public sealed class GlobaleSuche(KundenService kunden, ArtikelService artikel, B
 
         List<Suchtreffer> treffer = [];
 
-        IReadOnlyList<Stammdaten.KundeListenEintrag> kundenTreffer = await kunden.SuchenAsync(text, ct);
+        IReadOnlyList<KundeListenEintrag> kundenTreffer = await kunden.SuchenAsync(text, ct);
         treffer.AddRange(kundenTreffer.Take(jeTyp).Select(k => new Suchtreffer(Treffertyp.Kunde, k.Id, k.Name, k.Untertitel)));
 
         // All document types are fetched in one call and split in memory: invoices and corrections
@@ -48,7 +47,7 @@ public sealed class GlobaleSuche(KundenService kunden, ArtikelService artikel, B
         treffer.AddRange(belegTreffer.Where(b => b.Art == Belegart.Angebot).Take(jeTyp)
             .Select(b => new Suchtreffer(Treffertyp.Angebot, b.Id, b.Titel, $"{b.Kunde} · {b.Brutto:C} · {b.StatusText}")));
 
-        IReadOnlyList<Stammdaten.ArtikelListenEintrag> artikelTreffer = await artikel.SuchenAsync(text, ct);
+        IReadOnlyList<ArtikelListenEintrag> artikelTreffer = await artikel.SuchenAsync(text, ct);
         treffer.AddRange(artikelTreffer.Take(jeTyp).Select(a => new Suchtreffer(Treffertyp.Artikel, a.Id, a.Bezeichnung, a.Untertitel)));
 
         // The order is fixed by type: customers, invoices, quotes, then articles; hits are not

@@ -8,7 +8,7 @@ using Microsoft.EntityFrameworkCore;
 namespace TorteTix.Application.Zahlungen;
 
 /// <summary>
-/// Use-Case „Zahlungen verfolgen" (§11.4). Zahlungen sind Fakten an der Rechnung, nicht am Vorgang
+/// Use-Case „Zahlungen verfolgen". Zahlungen sind Fakten an der Rechnung, nicht am Vorgang
 /// – deshalb geht die Erfassung stets über die festgeschriebene Rechnung.
 /// </summary>
 public sealed class ZahlungService
@@ -125,7 +125,7 @@ public sealed class ZahlungService
     }
 
     /// <summary>Zahlungssummen je Beleg – eine eigene Anfrage statt vieler Unteranfragen, damit die SQLite-
-    /// Übersetzung einfach bleibt (§11.4).</summary>
+    /// Übersetzung einfach bleibt.</summary>
     internal static async Task<Dictionary<int, decimal>> BezahltJeBelegAsync(IAppDbContext db, CancellationToken ct)
     {
         // Sums are built in memory after loading only BelegId and Betrag, so the database never
