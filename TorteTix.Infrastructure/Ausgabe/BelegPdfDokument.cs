@@ -22,10 +22,10 @@ internal sealed class BelegPdfDokument : IDocument
 
     private Beleg beleg;
     private Absender absender;
-    private Application.Abstractions.Gestaltung gestaltung;
+    private Gestaltung gestaltung;
     private bool alsEntwurf;
 
-    public BelegPdfDokument(Beleg beleg, Absender absender, Application.Abstractions.Gestaltung gestaltung, bool alsEntwurf)
+    public BelegPdfDokument(Beleg beleg, Absender absender, Gestaltung gestaltung, bool alsEntwurf)
     {
         this.beleg = beleg;
         this.absender = absender;
@@ -166,9 +166,9 @@ internal sealed class BelegPdfDokument : IDocument
                 c.Item().Text($"{adresse.Plz} {adresse.Ort}");
                 // The country line is omitted for "DE". Other codes print the looked-up country
                 // name in upper case, or the raw code if the lookup returns nothing.
-                if (adresse.Land != "DE")
+                if (adresse.Land != Laender.Deutschland)
                 {
-                    c.Item().Text((Domain.Stammdaten.Laender.Finden(adresse.Land)?.Name ?? adresse.Land).ToUpperInvariant());
+                    c.Item().Text((Laender.Finden(adresse.Land)?.Name ?? adresse.Land).ToUpperInvariant());
                 }
             });
 

@@ -18,153 +18,152 @@ namespace TorteTix.Infrastructure.Ausgabe;
 /// </summary>
 internal static class ERechnungXml
 {
-    public static byte[] Erzeugen(Beleg b, Absender a, Profile profil)
+    public static byte[] Erzeugen(Beleg beleg, Absender absender, Profile profil)
     {
         // A missing number means the document is not finalized. Without a number there is no
         // invoice ID to write.
-        if (b.Nummer is null)
+        if (beleg.Nummer is null)
             throw new InvalidOperationException("E-Rechnungen gibt es nur für festgeschriebene Belege.");
 
-        string nummer = b.Nummer;
         // The document date is written at midnight; the time part carries no meaning.
-        var e = InvoiceDescriptor.CreateInvoice(nummer, b.Datum.ToDateTime(TimeOnly.MinValue), CurrencyCodes.EUR, "");
-        e.Type = b.Art == Belegart.Rechnungskorrektur ? InvoiceType.CreditNote : InvoiceType.Invoice;
-        e.BusinessProcess = "urn:fdc:peppol.eu:2017:poacc:billing:01:1.0";
+        var rechnung = InvoiceDescriptor.CreateInvoice(beleg.Nummer, beleg.Datum.ToDateTime(TimeOnly.MinValue), CurrencyCodes.EUR, "");
+        rechnung.Type = beleg.Art == Belegart.Rechnungskorrektur ? InvoiceType.CreditNote : InvoiceType.Invoice;
+        rechnung.BusinessProcess = "urn:fdc:peppol.eu:2017:poacc:billing:01:1.0";
         // Leitweg-ID = Käuferreferenz (BT-10, „Buyer reference“). Fehlt sie, tritt die
         // Kundennummer an ihre Stelle – nie ein leeres Pflichtfeld.
-        e.ReferenceOrderNo = string.IsNullOrWhiteSpace(b.EmpfaengerLeitwegId)
-            ? b.Kundennummer ?? "-"
-            : b.EmpfaengerLeitwegId!;
+        rechnung.ReferenceOrderNo = string.IsNullOrWhiteSpace(beleg.EmpfaengerLeitwegId)
+            ? beleg.Kundennummer ?? "-"
+            : beleg.EmpfaengerLeitwegId;
 
-        if (!string.IsNullOrWhiteSpace(b.Betreff))
-            e.AddNote(b.Betreff);
-        if (b.Steuerfall.Hinweistext() is { } hinweis)
-            e.AddNote(hinweis);
+        if (!string.IsNullOrWhiteSpace(beleg.Betreff))
+            rechnung.AddNote(beleg.Betreff);
+        if (beleg.Steuerfall.Hinweistext() is { } hinweis)
+            rechnung.AddNote(hinweis);
 
         // ----- Lieferant (Absender) -----
-        e.SetSeller(
-            a.Firmenname, a.Anschrift.Plz, a.Anschrift.Ort, a.Anschrift.Strasse, Land(a.Anschrift.Land));
+        rechnung.SetSeller(
+            absender.Firmenname, absender.Anschrift.Plz, absender.Anschrift.Ort, absender.Anschrift.Strasse, Land(absender.Anschrift.Land));
         // Without an owner name, the company name serves as the contact name.
-        e.SetSellerContact(a.Inhaber ?? a.Firmenname, "", a.Email, a.Telefon, "");
-        if (!string.IsNullOrWhiteSpace(a.UstIdNr))
-            e.AddSellerTaxRegistration(a.UstIdNr, TaxRegistrationSchemeID.VA);       // USt-IdNr. → BT-31
-        if (!string.IsNullOrWhiteSpace(a.Steuernummer))
-            e.AddSellerTaxRegistration(a.Steuernummer, TaxRegistrationSchemeID.FC);  // Steuernummer → BT-32
+        rechnung.SetSellerContact(absender.Inhaber ?? absender.Firmenname, "", absender.Email, absender.Telefon, "");
+        if (!string.IsNullOrWhiteSpace(absender.UstIdNr))
+            rechnung.AddSellerTaxRegistration(absender.UstIdNr, TaxRegistrationSchemeID.VA);       // USt-IdNr. → BT-31
+        if (!string.IsNullOrWhiteSpace(absender.Steuernummer))
+            rechnung.AddSellerTaxRegistration(absender.Steuernummer, TaxRegistrationSchemeID.FC);  // Steuernummer → BT-32
         // E-Mail = 'EM' (BT-34) als elektronische Adresse des Lieferanten.
-        if (!string.IsNullOrWhiteSpace(a.Email))
-            e.SetSellerElectronicAddress(a.Email, ElectronicAddressSchemeIdentifiers.EM); // Lieferant: E-Mail
+        if (!string.IsNullOrWhiteSpace(absender.Email))
+            rechnung.SetSellerElectronicAddress(absender.Email, ElectronicAddressSchemeIdentifiers.EM); // Lieferant: E-Mail
 
         // ----- Empfänger (Kunden-Snapshot) -----
-        var ea = b.Empfaengeradresse;
+        var adresse = beleg.Empfaengeradresse;
         // The customer number doubles as the buyer ID. An unknown country code leaves the country
         // empty (null).
-        e.SetBuyer(b.EmpfaengerName, ea.Plz, ea.Ort, ea.Strasse, Land(ea.Land), b.Kundennummer);
-        if (!string.IsNullOrWhiteSpace(b.EmpfaengerUstIdNr))
-            e.AddBuyerTaxRegistration(b.EmpfaengerUstIdNr, TaxRegistrationSchemeID.VA);
-        if (!string.IsNullOrWhiteSpace(b.EmpfaengerEmail))
-            e.SetBuyerElectronicAddress(b.EmpfaengerEmail, ElectronicAddressSchemeIdentifiers.EM);
+        rechnung.SetBuyer(beleg.EmpfaengerName, adresse.Plz, adresse.Ort, adresse.Strasse, Land(adresse.Land), beleg.Kundennummer);
+        if (!string.IsNullOrWhiteSpace(beleg.EmpfaengerUstIdNr))
+            rechnung.AddBuyerTaxRegistration(beleg.EmpfaengerUstIdNr, TaxRegistrationSchemeID.VA);
+        if (!string.IsNullOrWhiteSpace(beleg.EmpfaengerEmail))
+            rechnung.SetBuyerElectronicAddress(beleg.EmpfaengerEmail, ElectronicAddressSchemeIdentifiers.EM);
 
         // Leistungszeitraum (BG-14) oder Einzeldatum.
-        if (b.LeistungVon is { } von && b.LeistungBis is { } bis && bis != von)
-            e.SetBillingPeriod(von.ToDateTime(TimeOnly.MinValue), bis.ToDateTime(TimeOnly.MinValue));
-        else if (b.LeistungVon is { } tag)
-            e.ActualDeliveryDate = tag.ToDateTime(TimeOnly.MinValue);
+        if (beleg.LeistungVon is { } von && beleg.LeistungBis is { } bis && bis != von)
+            rechnung.SetBillingPeriod(von.ToDateTime(TimeOnly.MinValue), bis.ToDateTime(TimeOnly.MinValue));
+        else if (beleg.LeistungVon is { } tag)
+            rechnung.ActualDeliveryDate = tag.ToDateTime(TimeOnly.MinValue);
         // The place of service is always the recipient address, even when only a single delivery
         // date or no date is set.
-        e.ShipTo = new Party                                                        // Leistungsort (BG-13) = Kunde
+        rechnung.ShipTo = new Party                                                        // Leistungsort (BG-13) = Kunde
         {
-            Name = b.EmpfaengerName, Street = ea.Strasse, Postcode = ea.Plz, City = ea.Ort,
-            Country = Land(ea.Land),
+            Name = beleg.EmpfaengerName, Street = adresse.Strasse, Postcode = adresse.Plz, City = adresse.Ort,
+            Country = Land(adresse.Land),
         };
 
         // Vorgänger-Beleg (BG-3) bei Rechnungskorrekturen.
-        if (b.Art == Belegart.Rechnungskorrektur && b.VorgaengerNummer is { } vg)
-            e.AddInvoiceReferencedDocument(vg, b.VorgaengerDatum?.ToDateTime(TimeOnly.MinValue));
+        if (beleg.Art == Belegart.Rechnungskorrektur && beleg.VorgaengerNummer is { } vorgaenger)
+            rechnung.AddInvoiceReferencedDocument(vorgaenger, beleg.VorgaengerDatum?.ToDateTime(TimeOnly.MinValue));
 
         // ----- Zahlung & Fälligkeit -----
-        if (!string.IsNullOrWhiteSpace(a.Iban))
+        if (!string.IsNullOrWhiteSpace(absender.Iban))
         {
             // SEPA-Überweisung; IBAN, BIC, Bankname und Kontoinhaber.
-            e.SetPaymentMeans(PaymentMeansTypeCodes.SEPACreditTransfer, "Überweisung");
+            rechnung.SetPaymentMeans(PaymentMeansTypeCodes.SEPACreditTransfer, "Überweisung");
             // The account holder is always the company name, regardless of the owner.
-            e.AddCreditorFinancialAccount(a.Iban, a.Bic, null, null, a.Bankname, a.Firmenname);
+            rechnung.AddCreditorFinancialAccount(absender.Iban, absender.Bic, null, null, absender.Bankname, absender.Firmenname);
         }
         else
         {
             // Ohne Konto: Zahlart „ohne Angabe“.
-            e.SetPaymentMeans(PaymentMeansTypeCodes.InstrumentNotDefined, "");
+            rechnung.SetPaymentMeans(PaymentMeansTypeCodes.InstrumentNotDefined, "");
         }
         // A due date takes precedence. Only without one does the document type choose the text, so
         // a correction with a due date also reads "payable by".
-        string fall = b.Faellig is { } fa ? $"Zahlbar bis {fa:dd.MM.yyyy} ohne Abzug."
-                    : b.Art == Belegart.Rechnungskorrektur ? "Der Betrag wird erstattet bzw. verrechnet."
+        string zahlungsbedingung = beleg.Faellig is { } faellig ? $"Zahlbar bis {faellig:dd.MM.yyyy} ohne Abzug."
+                    : beleg.Art == Belegart.Rechnungskorrektur ? "Der Betrag wird erstattet bzw. verrechnet."
                                                   : "Zahlbar sofort ohne Abzug.";
         // Zahlbedingungen ohne Skonto.
-        e.AddTradePaymentTerms(fall, b.Faellig?.ToDateTime(TimeOnly.MinValue));
+        rechnung.AddTradePaymentTerms(zahlungsbedingung, beleg.Faellig?.ToDateTime(TimeOnly.MinValue));
 
         // ----- Positionen -----
-        foreach (var sp in b.Positionen.OrderBy(p => p.Position))
+        foreach (var position in beleg.Positionen.OrderBy(p => p.Position))
         {
             // This uses the same mapping as the tax breakdown, so each line's category matches its
             // group. Only the category is needed per line; the exemption text goes on the
             // breakdown.
-            var (kategorie, _) = Kategorie(b.Steuerfall, sp.SteuerProzent);
+            var (kategorie, _) = Kategorie(beleg.Steuerfall, position.SteuerProzent);
             // The discount is folded into the net unit price and rounded to 4 places with
             // midpoints away from zero. For example, 19.99 at 15 % gives 16.9915. No line or
             // header allowances are written, so the price already carries the reduction.
-            decimal preis = Math.Round(sp.Einzelpreis * (1m - sp.RabattProzent / 100m), 4, MidpointRounding.AwayFromZero);
+            decimal preis = Math.Round(position.Einzelpreis * (1m - position.RabattProzent / 100m), 4, MidpointRounding.AwayFromZero);
             // Der Nettopreis ist bereits rabattiert; der Positionsrabatt steht als Hinweis
             // in der Beschreibung.
-            string? notiz = sp.RabattProzent != 0
-                ? $"{sp.Beschreibung}{(string.IsNullOrWhiteSpace(sp.Beschreibung) ? "" : " – ")}abzgl. {sp.RabattProzent:0.##} % Rabatt auf {sp.Einzelpreis:0.00} €".Trim()
-                : sp.Beschreibung;
+            string? notiz = position.RabattProzent != 0
+                ? $"{position.Beschreibung}{(string.IsNullOrWhiteSpace(position.Beschreibung) ? "" : " – ")}abzgl. {position.RabattProzent:0.##} % Rabatt auf {position.Einzelpreis:0.00} €".Trim()
+                : position.Beschreibung;
 
             // The line net amount is the stored Gesamtnetto, not preis × Menge. The rounded unit
             // price can therefore differ slightly from the line total.
-            e.AddTradeLineItem(
-                sp.Position.ToString(),
-                sp.Bezeichnung,
+            rechnung.AddTradeLineItem(
+                position.Position.ToString(),
+                position.Bezeichnung,
                 preis,
-                Einheit(sp.EinheitCode),
+                Einheit(position.EinheitCode),
                 notiz,
                 null,
                 null,
-                sp.Menge,
-                sp.Gesamtnetto,
+                position.Menge,
+                position.Gesamtnetto,
                 TaxTypes.VAT,
                 kategorie,
-                sp.SteuerProzent,
+                position.SteuerProzent,
                 null,
                 null,
-                sp.Artikelnummer,
+                position.Artikelnummer,
                 "");
         }
 
         // ----- Steueraufschlüsselung -----
-        foreach (var gr in b.Summen().Gruppen)
+        foreach (var gruppe in beleg.Summen().Gruppen)
         {
             // Exemption text and code are set only for small-business, reverse-charge and EU
             // cases. In the standard case both are null, and the rate decides between Z and S.
-            var (kategorie, befreiungstext) = Kategorie(b.Steuerfall, gr.Prozent);
-            e.AddApplicableTradeTax(
-                gr.Netto,
-                gr.Prozent,
-                gr.Steuer,
+            var (kategorie, befreiungstext) = Kategorie(beleg.Steuerfall, gruppe.Prozent);
+            rechnung.AddApplicableTradeTax(
+                gruppe.Netto,
+                gruppe.Prozent,
+                gruppe.Steuer,
                 TaxTypes.VAT,
                 kategorie,
                 null,
-                Befreiungscode(b.Steuerfall),
+                Befreiungscode(beleg.Steuerfall),
                 befreiungstext);
         }
 
         // Header allowances, charges and the prepaid amount are all zero. The tax basis equals the
         // net sum, and the amount due equals the gross sum.
-        e.SetTotals(
-            b.SummeNetto, 0, 0, b.SummeNetto, b.SummeSteuer, b.SummeBrutto, 0, b.SummeBrutto);
+        rechnung.SetTotals(
+            beleg.SummeNetto, 0, 0, beleg.SummeNetto, beleg.SummeSteuer, beleg.SummeBrutto, 0, beleg.SummeBrutto);
 
         // The stream is disposed on return; ToArray copies its contents first.
         using var buf = new MemoryStream();
-        e.Save(buf, ZUGFeRDVersion.Version23, profil, ZUGFeRDFormats.CII, null);
+        rechnung.Save(buf, ZUGFeRDVersion.Version23, profil, ZUGFeRDFormats.CII, null);
         return buf.ToArray();
     }
 

@@ -94,8 +94,8 @@ internal sealed class AuditInterceptor : SaveChangesInterceptor
         var liste = new List<Vormerkung>();
         foreach (var eintrag in context.ChangeTracker.Entries())
         {
-            var art = eintrag.State;
-            if (art is not (EntityState.Added or EntityState.Modified or EntityState.Deleted))
+            var zustand = eintrag.State;
+            if (zustand is not (EntityState.Added or EntityState.Modified or EntityState.Deleted))
                 continue;
             var objektart = Objektart(eintrag.Entity);
             if (objektart is null)
@@ -106,7 +106,7 @@ internal sealed class AuditInterceptor : SaveChangesInterceptor
                 continue;
 
             // Modified is the only remaining state here, so it maps to a change.
-            var aktion = art switch
+            var aktion = zustand switch
             {
                 EntityState.Added => AuditAktion.Angelegt,
                 EntityState.Deleted => AuditAktion.Geloescht,
@@ -162,12 +162,11 @@ internal sealed class AuditInterceptor : SaveChangesInterceptor
     /// <summary>Der Wert des Primärschlüssels nach dem Speichern (bei Anlagen ist er neu bestimmt).</summary>
     private static int? Id(EntityEntry e)
     {
-        int? id = null;
         // Only the first key column is used, and only an int key yields a value; otherwise the id
         // is null and 0 is written.
-        if (e.Metadata.FindPrimaryKey()?.Properties.FirstOrDefault() is { } schlüssel)
-            id = e.Property(schlüssel.Name).CurrentValue as int?;
-        return id;
+        return e.Metadata.FindPrimaryKey()?.Properties.FirstOrDefault() is { } schlüssel
+            ? e.Property(schlüssel.Name).CurrentValue as int?
+            : null;
     }
 
     /// <summary>Der Begriff des Datensatzes im Änderungsprotokoll.</summary>

@@ -1,7 +1,7 @@
 namespace TorteTix.Infrastructure.Persistence;
 
 /// <summary>
-/// DB-Trigger, der Original-Dateien gegen Ändern/Löschen schützt (AP-10.1 / GoBD, AP-17.4).
+/// DB-Trigger, der Original-Dateien gegen Ändern/Löschen schützt (GoBD).
 /// </summary>
 internal static class BelegDateiSchutz
 {

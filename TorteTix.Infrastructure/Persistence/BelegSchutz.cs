@@ -1,7 +1,7 @@
 namespace TorteTix.Infrastructure.Persistence;
 
 /// <summary>
-/// DB-Trigger, die festgeschriebene Dokumente gegen Ändern/Löschen schützen (GoBD, AP-10.1 / spec §17.3).
+/// DB-Trigger, die festgeschriebene Dokumente gegen Ändern/Löschen schützen (GoBD).
 /// </summary>
 internal static class BelegSchutz
 {

@@ -158,9 +158,9 @@ internal sealed class SqliteDatensicherung(
         // Pools are cleared and the -wal and -shm files removed so stale journal data cannot be
         // applied to the replaced database file.
         SqliteConnection.ClearAllPools();
-        foreach (var ziel in new[] { "-wal", "-shm" })
-            if (File.Exists(pfade.DatabaseFile + ziel))
-                File.Delete(pfade.DatabaseFile + ziel);
+        foreach (var endung in new[] { "-wal", "-shm" })
+            if (File.Exists(pfade.DatabaseFile + endung))
+                File.Delete(pfade.DatabaseFile + endung);
 
         File.Copy(quelle, pfade.DatabaseFile, overwrite: true);
         File.Delete(quelle);

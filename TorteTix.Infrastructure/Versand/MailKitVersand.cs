@@ -1,7 +1,8 @@
 using TorteTix.Application.Abstractions;
+using TorteTix.Domain.Versand;
 using MailKit.Net.Smtp;
+using MailKit.Security;
 using MimeKit;
-using SvSec = TorteTix.Domain.Versand.SmtpVerschluesselung;
 
 namespace TorteTix.Infrastructure.Versand;
 
@@ -54,11 +55,11 @@ internal sealed class MailKitVersand : IMailVersand
     /// Any value not listed here falls back to Auto, which lets MailKit pick the encryption by
     /// port.
     /// </summary>
-    private static MailKit.Security.SecureSocketOptions ZuOption(SvSec v) => v switch
+    private static SecureSocketOptions ZuOption(SmtpVerschluesselung verschluesselung) => verschluesselung switch
     {
-        SvSec.StartTls => MailKit.Security.SecureSocketOptions.StartTls,
-        SvSec.SslTls => MailKit.Security.SecureSocketOptions.SslOnConnect,
-        SvSec.Keine => MailKit.Security.SecureSocketOptions.None,
-        _ => MailKit.Security.SecureSocketOptions.Auto,
+        SmtpVerschluesselung.StartTls => SecureSocketOptions.StartTls,
+        SmtpVerschluesselung.SslTls => SecureSocketOptions.SslOnConnect,
+        SmtpVerschluesselung.Keine => SecureSocketOptions.None,
+        _ => SecureSocketOptions.Auto,
     };
 }

@@ -28,6 +28,6 @@ internal sealed class FirmenprofilConfiguration : IEntityTypeConfiguration<Firme
         builder.Property(x => x.Webseite).HasMaxLength(200);
         // Seven characters hold a hex colour written as # plus six digits; the default applies
         // only when no value is provided on insert.
-        builder.Property(x => x.Akzentfarbe).HasMaxLength(7).HasDefaultValue("#1D4ED8");
+        builder.Property(x => x.Akzentfarbe).HasMaxLength(7).HasDefaultValue(Firmenprofil.StandardAkzentfarbe);
     }
 }
