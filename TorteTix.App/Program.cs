@@ -35,7 +35,7 @@ public static class Program
         {
             // Ein Neustart nach einer Aktualisierung wartet, bis die frühere Fassung aufgeräumt
             // hat — ohne Toleranz stünde sie noch da und verwiese auf ein Programm, das es bald nicht mehr gibt.
-            var wieder = args.Contains("--neustart");
+            var wieder = args.Contains(Neustart.Argument);
             // A normal start does not wait at all; only a restart marked with "--neustart" waits
             // up to 30 seconds for the earlier process to let go.
             erhalten = mutex.WaitOne(wieder ? TimeSpan.FromSeconds(30) : TimeSpan.Zero);

@@ -10,7 +10,7 @@ using TorteTix.Domain.Common;
 namespace TorteTix.App.ViewModels;
 
 /// <summary>
-/// Tab „Daten“ (§2.2 Datensicherung, §6.4 Transparenzprotokoll).
+/// Tab „Daten“ (Datensicherung, Transparenzprotokoll).
 ///
 /// Enthält Sicherung inzwischen mit Wiederherstellung und das Protokoll (Filter, Liste,
 /// Integritätsprüfung) in einem gemeinsamen Tab – beides geht um die Daten, nur die
@@ -143,7 +143,7 @@ public partial class DatenViewModel : ObservableObject
     }
 
     // ------------------------------------------------------------------
-    // Integritätsprüfung (§6.4)
+    // Integritätsprüfung
     // ------------------------------------------------------------------
 
     [ObservableProperty]

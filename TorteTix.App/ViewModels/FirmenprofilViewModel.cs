@@ -17,12 +17,12 @@ namespace TorteTix.App.ViewModels;
 /// <summary>Sitzung für die Firmendaten (Bearbeitung mit Speicher-Rückfrage).</summary>
 public partial class FirmenprofilViewModel : ObservableObject
 {
+    private readonly FirmenprofilService _service;
+    private readonly IDialogService _dialog;
     /// <summary>
     /// Holds the open editing session; null means nothing is loaded yet or the changes were
     /// discarded, so the next display reloads.
     /// </summary>
-    private readonly FirmenprofilService _service;
-    private readonly IDialogService _dialog;
     private Bearbeitung<Firmenprofil>? _bearbeitung;
 
     [ObservableProperty] private Firmenprofil? profil;
@@ -34,7 +34,7 @@ public partial class FirmenprofilViewModel : ObservableObject
     {
         _service = service;
         _dialog = dialog;
-        akzentfarbe = "#1D4ED8";
+        akzentfarbe = Firmenprofil.StandardAkzentfarbe;
         Farbvorschlaege = new[]
         {
             "#1D4ED8", "#0F766E", "#15803D", "#B45309", "#B91C1C", "#7E22CE", "#334155", "#000000"
@@ -130,7 +130,7 @@ public partial class FirmenprofilViewModel : ObservableObject
 
         var bytes = await File.ReadAllBytesAsync(pfad);
         // Limit is 2 * 1024 * 1024 = 2,097,152 bytes; larger files are rejected before decoding.
-        if (bytes.Length > 2 * 1024 * 1024)
+        if (bytes.Length > Firmenprofil.MaxLogoBytes)
         {
             await _dialog.ValidierungsfehlerAsync(
                 ["Das Logo ist zu groß (maximal 2 MB). Bitte eine kleinere Datei wählen."]);
@@ -168,9 +168,8 @@ public partial class FirmenprofilViewModel : ObservableObject
         if (_bearbeitung != null)
             await _bearbeitung.DisposeAsync();
 
-        var bearbeitung = await _service.BearbeitenAsync();
-        _bearbeitung = bearbeitung;
-        Profil = bearbeitung.Entitaet;
+        _bearbeitung = await _service.BearbeitenAsync();
+        Profil = _bearbeitung.Entitaet;
         Akzentfarbe = Profil.Akzentfarbe;
 
         var logo = Profil.Logo;

@@ -45,7 +45,7 @@ public partial class KundenViewModel : StammdatenListeViewModel<KundeListenEintr
     {
         var gruppen = await _gruppen.LadenAsync();
         // The first option carries null so a customer can be left without a group.
-        var optionen = new List<Auswahloption<int?>> { new((int?)null, "(keine)") };
+        var optionen = new List<Auswahloption<int?>> { new(null, "(keine)") };
         optionen.AddRange(gruppen.Select(g =>
             new Auswahloption<int?>(g.Id, $"{g.Name} ({g.Rabatt:0.##} %)")));
         Gruppen = optionen;

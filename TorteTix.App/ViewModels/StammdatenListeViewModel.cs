@@ -165,7 +165,7 @@ public abstract partial class StammdatenListeViewModel<TEintrag, TEntitaet>
         {
             await _bearbeitung.SpeichernAsync();
         }
-        catch (Domain.Common.ValidierungsException ex)
+        catch (ValidierungsException ex)
         {
             // On validation errors the entry stays open with its changes, and the list is not
             // reloaded.

@@ -1,9 +1,11 @@
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using TorteTix.App.Services;
 using TorteTix.App.ViewModels;
 using TorteTix.Application.Stammdaten;
+using TorteTix.Application.Suchen;
 using TorteTix.Infrastructure.Persistence;
 using Wpf.Ui;
 using Wpf.Ui.Controls;
@@ -157,8 +159,8 @@ public partial class MainWindow : FluentWindow
         // An empty result gets a placeholder entry with Id 0, which TrefferOeffnen ignores, so the
         // list can say that nothing matched.
         Treffer.ItemsSource = treffer.Count <= 0
-            ? new[] { new TorteTix.Application.Suchen.Suchtreffer(
-                TorteTix.Application.Suchen.Treffertyp.Leerergebnis,
+            ? new[] { new Suchtreffer(
+                Treffertyp.Leerergebnis,
                 0,
                 $"Keine Treffer für „{begriff.Trim()}“",
                 "Suchbegriff ändern") }
@@ -167,39 +169,39 @@ public partial class MainWindow : FluentWindow
         Trefferliste.IsOpen = begriff.Trim().Length >= 2;
     }
 
-    private void Suchfeld_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+    private void Suchfeld_PreviewKeyDown(object sender, KeyEventArgs e)
     {
-        if (e.Key == System.Windows.Input.Key.Enter &&
+        if (e.Key == Key.Enter &&
             Treffer.Items.Count > 0 &&
             Suchfeld.Text.Trim().Length >= 2)
         {
             // Enter opens the first entry; with no matches that is the Id-0 placeholder, so
             // nothing happens.
-            TrefferOeffnen(Treffer.Items[0] as TorteTix.Application.Suchen.Suchtreffer);
+            TrefferOeffnen(Treffer.Items[0] as Suchtreffer);
             e.Handled = true;
         }
-        else if (e.Key == System.Windows.Input.Key.Escape)
+        else if (e.Key == Key.Escape)
         {
             SucheSchliessen();
             e.Handled = true;
         }
-        else if (e.Key == System.Windows.Input.Key.Down && Trefferliste.IsOpen && Treffer.Items.Count > 0)
+        else if (e.Key == Key.Down && Trefferliste.IsOpen && Treffer.Items.Count > 0)
         {
             // Down moves focus into the list so the arrow keys and Enter work on the results.
             Treffer.SelectedIndex = 0;
-            ((Treffer.ItemContainerGenerator.ContainerFromIndex(0)) as System.Windows.UIElement)?.Focus();
+            (Treffer.ItemContainerGenerator.ContainerFromIndex(0) as UIElement)?.Focus();
             e.Handled = true;
         }
     }
 
-    private void Treffer_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+    private void Treffer_PreviewKeyDown(object sender, KeyEventArgs e)
     {
-        if (e.Key == System.Windows.Input.Key.Enter)
+        if (e.Key == Key.Enter)
         {
-            TrefferOeffnen(Treffer.SelectedItem as TorteTix.Application.Suchen.Suchtreffer);
+            TrefferOeffnen(Treffer.SelectedItem as Suchtreffer);
             e.Handled = true;
         }
-        else if (e.Key == System.Windows.Input.Key.Escape)
+        else if (e.Key == Key.Escape)
         {
             SucheSchliessen();
             Suchfeld.Focus();
@@ -207,10 +209,10 @@ public partial class MainWindow : FluentWindow
         }
     }
 
-    private void Treffer_MouseUp(object sender, System.Windows.Input.MouseButtonEventArgs e) =>
-        TrefferOeffnen(Treffer.SelectedItem as TorteTix.Application.Suchen.Suchtreffer);
+    private void Treffer_MouseUp(object sender, MouseButtonEventArgs e) =>
+        TrefferOeffnen(Treffer.SelectedItem as Suchtreffer);
 
-    private void TrefferOeffnen(TorteTix.Application.Suchen.Suchtreffer? treffer)
+    private void TrefferOeffnen(Suchtreffer? treffer)
     {
         // Null comes from a missing selection; Id 0 marks the "no matches" entry.
         if (treffer is null || treffer.Id == 0)
@@ -227,11 +229,11 @@ public partial class MainWindow : FluentWindow
 
     private void SucheSchliessen() => Trefferliste.IsOpen = false;
 
-    protected override void OnPreviewKeyDown(System.Windows.Input.KeyEventArgs e)
+    protected override void OnPreviewKeyDown(KeyEventArgs e)
     {
         // Ctrl+F exactly; other modifiers held together with Ctrl do not jump to search.
-        if (e.Key == System.Windows.Input.Key.F &&
-            System.Windows.Input.Keyboard.Modifiers == System.Windows.Input.ModifierKeys.Control)
+        if (e.Key == Key.F &&
+            Keyboard.Modifiers == ModifierKeys.Control)
         {
             Suchfeld.Focus();
             Suchfeld.SelectAll();

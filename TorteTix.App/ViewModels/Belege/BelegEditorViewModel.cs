@@ -217,7 +217,7 @@ public partial class BelegEditorViewModel : ObservableObject
 
         // Any tax case other than the default shows a single zero tax line instead of one line per
         // rate.
-        Steuerzeilen = Steuerfall != default
+        Steuerzeilen = Steuerfall != Steuerfall.Regelbesteuerung
             ? [new Steuerzeile("Umsatzsteuer", 0m)]
             : [.. summen.Gruppen.Select(g =>
                 new Steuerzeile($"zzgl. {g.Prozent:0.##} % USt auf {g.Netto:C}", g.Steuer))];
@@ -267,7 +267,7 @@ public partial class BelegEditorViewModel : ObservableObject
             adresse.Zusatz,
             adresse.Strasse,
             $"{adresse.Plz} {adresse.Ort}".Trim(),
-            adresse.Land == "DE" ? null : Laender.Finden(adresse.Land)?.Name
+            adresse.Land == Laender.Deutschland ? null : Laender.Finden(adresse.Land)?.Name
         }.Where(z => !string.IsNullOrWhiteSpace(z)));
     }
 
@@ -277,7 +277,7 @@ public partial class BelegEditorViewModel : ObservableObject
         k.Rechnungsadresse.Zusatz,
         k.Rechnungsadresse.Strasse,
         $"{k.Rechnungsadresse.Plz} {k.Rechnungsadresse.Ort}".Trim(),
-        k.Rechnungsadresse.Land == "DE" ? null : Laender.Finden(k.Rechnungsadresse.Land)?.Name,
+        k.Rechnungsadresse.Land == Laender.Deutschland ? null : Laender.Finden(k.Rechnungsadresse.Land)?.Name,
         string.IsNullOrWhiteSpace(k.UstIdNr) ? null : $"USt-IdNr. {k.UstIdNr}"
     }.Where(z => !string.IsNullOrWhiteSpace(z)));
 

@@ -558,14 +558,14 @@ public abstract partial class BelegeViewModel : ObservableObject
                     XRechnungHinweis = ERechnungRegeln.XRechnungFehltGrund(Editor.Beleg, firma);
             }
             Versandprotokoll = await Versand.ProtokollAsync(Editor.Beleg.Id);
-            var standRe = await _dienste.Zahlungen.StandAsync(Editor.Beleg.Id);
+            var zahlungsstand = await _dienste.Zahlungen.StandAsync(Editor.Beleg.Id);
             // Null means no payment record, so no payment text is shown.
-            if (standRe is not null)
-                Zahlungsinfo = standRe.Status switch
+            if (zahlungsstand is not null)
+                Zahlungsinfo = zahlungsstand.Status switch
                 {
-                    Zahlungsstatus.Offen => $"Noch nicht bezahlt – offen {standRe.Offen:C}",
-                    Zahlungsstatus.Bezahlt => $"{standRe.StatusText} – {standRe.Bezahlt:C} eingegangen",
-                    _ => $"{standRe.StatusText} – offen {standRe.Offen:C}",
+                    Zahlungsstatus.Offen => $"Noch nicht bezahlt – offen {zahlungsstand.Offen:C}",
+                    Zahlungsstatus.Bezahlt => $"{zahlungsstand.StatusText} – {zahlungsstand.Bezahlt:C} eingegangen",
+                    _ => $"{zahlungsstand.StatusText} – offen {zahlungsstand.Offen:C}",
                 };
         }
         else
