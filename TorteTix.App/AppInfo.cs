@@ -46,7 +46,7 @@ public static class AppInfo
             // Before the first release year has passed only that year is shown, e.g. 2026; from
             // 2027 on it becomes "2026–2027".
             var bereich = heute > ErstesJahr ? $"{ErstesJahr}–{heute}" : $"{ErstesJahr}";
-            return "© " + bereich + " Galderia Computer Solutions";
+            return "© " + bereich + " " + Herausgeber.Name;
         }
     }
 
